@@ -1,0 +1,13 @@
+namespace GallaTix.Configuration
+{
+    public enum InitializationTypes
+    {
+        /// <summary>
+        /// NotSet is the zero value, so an unassigned field reads as NotSet.
+        /// </summary>
+        NotSet,
+        EPiServer,
+        Code,
+        Sitecore
+    }
+}

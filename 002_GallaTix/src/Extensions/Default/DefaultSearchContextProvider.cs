@@ -1,0 +1,163 @@
+using System.Collections.Generic;
+using GallaTix.Domain;
+using GallaTix.Domain.WebService;
+using GallaTix.Extensions.Internal;
+using GallaTix.Factories;
+using System.Threading;
+using System.Linq;
+using GallaTix.Common;
+using System;
+using System.ServiceModel.Security;
+using System.Security;
+
+namespace GallaTix.Extensions.Default
+{
+    /// <summary>
+    /// Provides a searchcontext through a webservice call
+    /// </summary>
+    public class DefaultSearchContextProvider : ISearchContextProvider, IGallaTixOverridable
+    {
+        private const string ENGLISH = "en";
+        private readonly SearchContextConfiguration _searchContextConfiguration;
+        private readonly IGallaTixTranslator _translator;
+        private readonly IGallaTixWebService _webService;
+        private readonly IGallaTixWebService _webService1;
+        private ParamResponse _response;
+        private ParamResponse _keyResponse;
+
+        public DefaultSearchContextProvider(IGallaTixTranslator translator, IGallaTixWebService webService, IGallaTixWebService webService1,
+                                            SearchContextConfiguration searchContextConfiguration)
+        {
+            _translator = translator;
+            _webService = webService;
+            _webService1 = webService1;
+            _searchContextConfiguration = searchContextConfiguration;
+        }
+
+        int fetchCounter;
+        /// <summary>
+        /// Fetches the context in the requested language and an English key context in parallel,
+        /// then copies facet keys from the English one. If their LastUpdated differ, it refetches,
+        /// at most twice over this instance's lifetime, because fetchCounter is never reset.
+        /// </summary>
+        public SearchContext Fetch(string language)
+        {
+            FetchContextsWithThreading(language);
+
+            var searchContext = _translator.ToSearchContextResponse(_response, language);
+            var keySearchContext = _translator.ToSearchContextResponse(_keyResponse, ENGLISH);
+
+            if (searchContext.LastUpdated != keySearchContext.LastUpdated && fetchCounter < 2)
+            {
+                fetchCounter++;
+                // The recursive result is discarded; the facet keys below are set on this call's
+                // own searchContext.
+                this.Fetch(language);
+            }
+            Domain.Facet.SetFacetKeys(searchContext.Facets, keySearchContext.Facets);
+            return searchContext;
+        }
+
+        /// <summary>
+        /// Both workers write failures to the shared _exception, so only the last one stored is
+        /// rethrown. A message security failure becomes a SecurityException about index
+        /// credentials; any other failure is wrapped in a general exception.
+        /// </summary>
+        private void FetchContextsWithThreading(string language)
+        {
+            var searchContextRequest = _translator.ToSearchContextRequest(_searchContextConfiguration, language);
+            var searchContextRequestKey = _translator.ToSearchContextRequest(_searchContextConfiguration, ENGLISH);
+
+            // Cleared before queueing so an error from an earlier fetch is not rethrown.
+            _exception = null;
+            QueueThreads(searchContextRequestKey, searchContextRequest);
+
+            if (_exception is MessageSecurityException)
+                throw new SecurityException("the search index does not have a valid user name and password associated to it. Please update your GallaTix index configuration.", _exception);
+            if (_exception != null)
+                throw new Exception("Exception occurred in background worker that gets the SearchContext.", _exception);
+        }
+
+        /// <summary>
+        /// Queues both requests on the thread pool and blocks until both events are set; each event
+        /// is set after its worker returns, and the workers catch all exceptions, so the wait
+        /// always ends.
+        /// </summary>
+        private void QueueThreads(getParamRequest6 searchContextRequestKey, getParamRequest6 searchContextRequest)
+        {
+            List<ManualResetEvent> list = new List<ManualResetEvent>();
+
+            var t3_ResetEvent = new ManualResetEvent(false);
+            list.Add(t3_ResetEvent);
+
+            var t4_ResetEvent = new ManualResetEvent(false);
+            list.Add(t4_ResetEvent);
+
+            ThreadPool.QueueUserWorkItem(
+                args =>
+                    {
+                        t4_DoWork(args);
+                        t4_ResetEvent.Set();
+                    },
+                searchContextRequestKey);
+
+
+            ThreadPool.QueueUserWorkItem(
+                args =>
+                    {
+                        t3_DoWork(args);
+                        t3_ResetEvent.Set();
+                    },
+                searchContextRequest);
+
+            list.ToList().ForEach(x => x.WaitOne());
+        }
+
+        private bool IsCompleted_t4 = false;
+        /// <summary>
+        /// Fetches the English key context into _keyResponse.
+        /// </summary>
+        private void t4_DoWork(object arg)
+        {
+            try
+            {
+                try
+                {
+                    _keyResponse = _webService1.GetSearchContext(arg as getParamRequest6);
+                }
+                catch (Exception e)
+                {
+                    _exception = e;
+                }
+            }
+            finally
+            {
+                IsCompleted_t4 = true;
+            }
+        }
+
+        private bool IsCompleted_t3 = false;
+        private Exception _exception;
+        /// <summary>
+        /// Fetches the requested-language context into _response.
+        /// </summary>
+        private void t3_DoWork(object arg)
+        {
+            try
+            {
+                try
+                {
+                    _response = _webService.GetSearchContext(arg as getParamRequest6);
+                }
+                catch (Exception e)
+                {
+                    _exception = e;
+                }
+            }
+            finally
+            {
+                IsCompleted_t3 = true;
+            }
+        }
+    }
+}

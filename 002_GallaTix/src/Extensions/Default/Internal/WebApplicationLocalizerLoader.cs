@@ -1,0 +1,41 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Web;
+using System.Web.Hosting;
+using GallaTix.Common;
+using GallaTix.Configuration;
+using GallaTix.Extensions.Internal;
+
+namespace GallaTix.Extensions.Default.Internal
+{
+	public class WebApplicationLocalizerLoader : AbstractLanguageFileProvider
+	{
+		/// <summary>
+		/// Falls back to a default section both when the "gallatix" section is absent and when
+		/// reading it throws a configuration error.
+		/// </summary>
+		private GallaTixConfigurationSection GetGallaTixConfiguration()
+		{
+			try
+			{
+                return ConfigurationManager.GetSection("gallatix") as GallaTixConfigurationSection ?? new GallaTixConfigurationSection();
+			}
+			catch (ConfigurationErrorsException)
+			{
+			    return new GallaTixConfigurationSection();
+			}
+		}
+
+        /// <summary>
+        /// Builds "&lt;application root&gt;\&lt;InstallationRelativeUrl&gt;\localization",
+        /// converting forward slashes in the configured url to backslashes first.
+        /// </summary>
+        protected override string GetDirectoryPath()
+        {
+            string mapPath = HostingEnvironment.MapPath("~");
+            string localizationFolderPath = Path.Combine(mapPath, string.Format("{0}\\localization", GetGallaTixConfiguration().InstallationRelativeUrl.Replace('/', '\\')));
+            return localizationFolderPath;
+        }
+	}
+}

@@ -1,0 +1,14 @@
+using System.Web.UI;
+using GallaTix.Factories;
+
+namespace GallaTix.UI.WebControls
+{
+    public class Pagination : GallaTixWebControlBase
+    {
+        protected override void Render(HtmlTextWriter writer)
+        {
+            // Renders the paginator limited to the configured number of visible pages.
+            writer.Write(SearchData.HtmlHelper.ResultPaginator(SearchData.NumberOfVisiblePaginatorPages, SearchData.SearchResult));
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Web.UI;
+
+namespace GallaTix.EPiServer.Shell
+{
+    public class GallaTixStatsLoader : Page
+    {
+    }
+}
