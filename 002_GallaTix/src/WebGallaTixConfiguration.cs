@@ -5,7 +5,6 @@ using GallaTix.Extensions;
 using GallaTix.Extensions.Default;
 using GallaTix.Extensions.Default.Internal;
 using GallaTix.Extensions.Internal;
-using GallaTix.Facets;
 
 /// <summary>
 /// Web-site flavour of the configuration: adds the web-specific default services on top of the base

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web.Routing;
 using Castle.MicroKernel.Registration;
-using Microsoft.Practices.ServiceLocation;
 using GallaTix.Common;
 using GallaTix.Diagnostics;
 using GallaTix.Domain;
@@ -169,8 +168,14 @@ namespace GallaTix.Configuration
 
 		private static void OverrideServices(GallaTixServiceOverride newService, List<GallaTixServiceOverride> services)
 		{
-			var oldService = services.FirstOrDefault(f => f.Service == newService.Service && f.Implementation.GetGenericTypeDefinition() == newService.Implementation.GetGenericTypeDefinition());
+			var oldService = services.FirstOrDefault(f => f.Service == newService.Service && GenericDefinition(f.Implementation) == GenericDefinition(newService.Implementation));
 			ReplaceService(newService, services, oldService);
+		}
+
+		// A non-generic implementation stands for itself, so it replaces only the same type.
+		private static Type GenericDefinition(Type implementation)
+		{
+			return implementation.IsGenericType ? implementation.GetGenericTypeDefinition() : implementation;
 		}
 
 		public bool EnableDebugging { get; set; }

@@ -32,7 +32,7 @@ namespace GallaTix.Configuration
 			_logFile = logFile;
 		}
 
-		public override ILogger Create(string name)
+		public override Castle.Core.Logging.ILogger Create(string name)
 		{
 			var log4NetLogger = LogManager.GetLogger(name);
 			SetLogLevel(log4NetLogger.Logger.Repository, _loggerLevel);

@@ -72,8 +72,8 @@ namespace GallaTix.Configuration
                                    .ImplementedBy<THtmlHelper>()
                                    .LifeStyle.HybridPerWebRequestTransient()
                                    .Named(typeof (THtmlHelper).Name)
-                                   .Parameters(
-                                       Castle.MicroKernel.Registration.Parameter.ForKey("SearchIndexName").Eq(
+                                   .DependsOn(
+                                       Castle.MicroKernel.Registration.Dependency.OnValue("SearchIndexName",
                                            searchIndexName))
                                    .Interceptors(typeof (HtmlHelperDebugInterceptor))
                                    .SelectInterceptorsWith(new HtmlHelperDebugInterceptorSelector())

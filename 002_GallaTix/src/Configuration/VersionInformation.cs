@@ -24,7 +24,7 @@ namespace GallaTix.Configuration
 				// Dynamic assemblies with no file location are skipped because a file version
 				// cannot be read without one. Two loaded assemblies with the same name would make
 				// Add throw.
-				assemblies.Where(y => y.GetName().Name.StartsWith("GallaTix") && !string.IsNullOrEmpty(y.Location)).ForEach(x => dict.Add(x.GetName().Name, FileVersionInfo.GetVersionInfo(x.Location).FileVersion));
+				assemblies.Where(y => y.GetName().Name.StartsWith("GallaTix") && !string.IsNullOrEmpty(y.Location)).ToList().ForEach(x => dict.Add(x.GetName().Name, FileVersionInfo.GetVersionInfo(x.Location).FileVersion));
 				return dict;
 			}
 		}

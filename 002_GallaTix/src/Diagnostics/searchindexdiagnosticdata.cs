@@ -9,6 +9,7 @@ using GallaTix.Domain;
 using GallaTix.Domain.WebService;
 using GallaTix.Extensions.Internal;
 using GallaTix.Factories;
+using SearchResponse = GallaTix.Domain.SearchResponse;
 
 namespace GallaTix.Diagnostics
 {

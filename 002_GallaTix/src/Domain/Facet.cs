@@ -219,7 +219,7 @@ namespace GallaTix.Domain
             }
         }
 
-        internal static void SetSearchRequestFacetValues(IEnumerable<int> facetValues, WebService.doSearchRequest6 searchRequest, IEnumerable<Facet> searchContextFacets)
+        internal static void SetSearchRequestFacetValues(IEnumerable<int> facetValues, WebService.doSearchRequest searchRequest, IEnumerable<Facet> searchContextFacets)
         {
             var searchContextFacetValues = new List<FacetValue>();
             searchContextFacets.ToList().ForEach(f => searchContextFacetValues.AddRange(f.Values));

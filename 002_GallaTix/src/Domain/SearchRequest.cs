@@ -4,8 +4,6 @@ using System.Linq;
 using GallaTix.Common;
 using System.Web;
 using System.Collections.Specialized;
-using GallaTix.BestBet;
-using GallaTix.Resources;
 
 using WebService = GallaTix.Domain.WebService;
 

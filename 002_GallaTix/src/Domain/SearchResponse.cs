@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GallaTix.Common;
 using WebService = GallaTix.Domain.WebService;
-using GallaTix.BestBet;
 
 namespace GallaTix.Domain
 {

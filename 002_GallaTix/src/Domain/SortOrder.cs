@@ -1,12 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using GallaTix.Resources;
 using GallaTix.Common;
 
 namespace GallaTix.Domain
 {
-    using Res = Resources.Localization;
     /// <summary>
     /// Represents a sort order that is passed to Search Request
     /// </summary>

@@ -5,7 +5,6 @@ using WebService = GallaTix.Domain.WebService;
 
 namespace GallaTix.Domain
 {
-    using Res = Resources.Localization;
 
     /// <summary>
     /// Equality and hashing compare Text only, ignoring Html, AutoCorrect and weight.

@@ -1,6 +1,7 @@
 using GallaTix.Domain;
 using GallaTix.Domain.WebService;
 using GallaTix.Extensions.Internal;
+using SearchResponse = GallaTix.Domain.SearchResponse;
 
 namespace GallaTix.Extensions
 {
@@ -15,7 +16,7 @@ namespace GallaTix.Extensions
         /// <summary>
         /// The language passed here should match the one later given to ToSearchContextResponse.
         /// </summary>
-        getParamRequest6 ToSearchContextRequest(
+        getParamRequest ToSearchContextRequest(
             SearchContextConfiguration searchContextConfiguration,
             string language);
 
@@ -40,7 +41,7 @@ namespace GallaTix.Extensions
         /// <summary>
         /// Also takes the facet configuration, unlike the other request translators.
         /// </summary>
-        doSearchRequest6 ToSearchRequest(
+        doSearchRequest ToSearchRequest(
             string userQuery,
             SearchRequest searchRequest,
             SearchContext searchContext,
@@ -82,7 +83,7 @@ namespace GallaTix.Extensions
         /// </summary>
         /// <param name="cachedPageRequest"></param>
         /// <returns></returns>
-        getCachedPageRequest5 ToCachedPageRequest(CachedPageRequest cachedPageRequest);
+        getCachedPageRequest ToCachedPageRequest(CachedPageRequest cachedPageRequest);
         /// <summary>
         /// Takes only a language, unlike the other request translators.
         /// </summary>

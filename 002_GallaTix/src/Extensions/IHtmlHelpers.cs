@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using GallaTix.Domain;
 using GallaTix.UI;
 using GallaTix.Common;
-using GallaTix.UI.Properties;
 
 namespace GallaTix.Extensions
 {

@@ -34,9 +34,9 @@ namespace GallaTix.Stubs
             throw new NotImplementedException();
         }
 
-        public override Domain.WebService.getParamRequest6 ToSearchContextRequest(SearchContextConfiguration searchContextConfiguration, string language)
+        public override Domain.WebService.getParamRequest ToSearchContextRequest(SearchContextConfiguration searchContextConfiguration, string language)
         {
-            return new Domain.WebService.getParamRequest6();
+            return new Domain.WebService.getParamRequest();
         }
 
         /// <summary>
@@ -47,10 +47,10 @@ namespace GallaTix.Stubs
             return new SearchContext();
         }
 
-        public override Domain.WebService.doSearchRequest6 ToSearchRequest(string userQuery, SearchRequest searchReques, SearchContext searchContext,
+        public override Domain.WebService.doSearchRequest ToSearchRequest(string userQuery, SearchRequest searchReques, SearchContext searchContext,
                                                                   System.Globalization.CultureInfo cultureInfo, IFacetConfiguration facetConfiguration)
         {
-            return new Domain.WebService.doSearchRequest6();
+            return new Domain.WebService.doSearchRequest();
         }
 
         /// <summary>

@@ -8,6 +8,8 @@ namespace GallaTix.Stubs
     using GallaTix.Domain;
     using GallaTix.Domain.WebService;
     using GallaTix.Extensions;
+    using SearchResponse = GallaTix.Domain.SearchResponse;
+    using QueryRefinement = GallaTix.Domain.QueryRefinement;
 
     /// <summary>
     /// Search result provider for unit and integration tests.

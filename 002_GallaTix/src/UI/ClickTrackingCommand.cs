@@ -5,7 +5,6 @@ namespace GallaTix.UI
     using GallaTix.Common;
     using GallaTix.Configuration;
     using GallaTix.Domain;
-    using GallaTix.Exceptions;
     using GallaTix.Extensions.Internal;
 
     public class ClickTrackingCommand : BaseHttpHandlerCommand

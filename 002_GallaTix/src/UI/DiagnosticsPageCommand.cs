@@ -1,6 +1,5 @@
 namespace GallaTix.UI
 {
-    using GallaTix.Exceptions;
     using GallaTix.Factories;
 
     /// <summary>

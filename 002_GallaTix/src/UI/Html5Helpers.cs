@@ -4,7 +4,6 @@ using GallaTix.Common;
 using System.Web;
 using GallaTix.Domain;
 using GallaTix.Extensions;
-using Translator = GallaTix.Utilities.Translator;
 
 
 

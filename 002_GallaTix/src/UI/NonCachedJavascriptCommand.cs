@@ -1,7 +1,5 @@
 using GallaTix.Factories;
-using GallaTix.Utilities;
 using System.Globalization;
-using Translator = GallaTix.Utilities.Translator;
 
 
 namespace GallaTix.UI

@@ -2,7 +2,6 @@ using GallaTix.Common;
 using GallaTix.Extensions;
 using System.Web;
 using GallaTix.Domain;
-using Translator = GallaTix.Utilities.Translator;
 
 
 namespace GallaTix.UI

@@ -9,6 +9,7 @@ using GallaTix.Extensions.Internal;
 using GallaTix.Factories;
 using GallaTix.Common;
 using GallaTix.UI;
+using SearchResponse = GallaTix.Domain.SearchResponse;
 
 namespace GallaTix.Extensions.Default
 {
@@ -71,11 +72,11 @@ namespace GallaTix.Extensions.Default
         /// <summary>
         /// See interface documentation.
         /// </summary>
-        public virtual getParamRequest6 ToSearchContextRequest(SearchContextConfiguration searchContextConfiguration, string language)
+        public virtual getParamRequest ToSearchContextRequest(SearchContextConfiguration searchContextConfiguration, string language)
         {
             // Each flag chooses which lists the service returns. The response's ages, cats, langs
             // and docs later feed FacetFactory.Create.
-            var request = new getParamRequest6
+            var request = new getParamRequest
             {
                 getAges = searchContextConfiguration.FetchAgeFacets,
                 getBestBets = searchContextConfiguration.FetchBestBets,
@@ -130,7 +131,7 @@ namespace GallaTix.Extensions.Default
                                    UserQuery = webServiceResponse.query,
                                    SentQueryUnderstood = webServiceResponse.ok,
                                    SpellingSuggestions = SpellingSuggestion.Create(webServiceResponse.spells, userQueryProvided),
-                                   QueryRefinements = QueryRefinement.Create(webServiceResponse.queryRefinements)
+                                   QueryRefinements = Domain.WebService.QueryRefinement.Create(webServiceResponse.queryRefinements)
                                };
             var searchResult = new SearchResult
                                    {
@@ -162,7 +163,7 @@ namespace GallaTix.Extensions.Default
         /// <summary>
         /// See interface documentation.
         /// </summary>
-        public virtual doSearchRequest6 ToSearchRequest(string userQuery, SearchRequest searchRequest, SearchContext searchContext, CultureInfo cultureInfo, IFacetConfiguration facetConfig)
+        public virtual doSearchRequest ToSearchRequest(string userQuery, SearchRequest searchRequest, SearchContext searchContext, CultureInfo cultureInfo, IFacetConfiguration facetConfig)
         {
             // A null or empty token is replaced with one from the logged-in user. The value is
             // written back to searchRequest, so the caller sees it.
@@ -171,7 +172,7 @@ namespace GallaTix.Extensions.Default
 
             // Unset page size and page number are sent as 0, and unset stemming as false. Request
             // parameters come first, followed by the facet configuration's parameters.
-            var request = new doSearchRequest6
+            var request = new doSearchRequest
                               {
                                   query = userQuery,
                                   nHits = searchRequest.NumberOfHitsPerPage ?? 0,
@@ -254,7 +255,7 @@ namespace GallaTix.Extensions.Default
                                      Id = getCachedPageResponse.CachedPageResponse.dcIdentifier,
                                      MarkedQueryTerms = getCachedPageResponse.CachedPageResponse.nmarks,
                                      Page = getCachedPageResponse.CachedPageResponse.page,
-                                     Thumbnail = Thumbnail.Create(getCachedPageResponse.CachedPageResponse.thumbnail),
+                                     Thumbnail = Domain.Thumbnail.Create(getCachedPageResponse.CachedPageResponse.thumbnail),
                                      Type = GetCachedPageType(getCachedPageResponse.CachedPageResponse.type),
                                      IsValid = getCachedPageResponse.CachedPageResponse.ok
                                  };
@@ -267,9 +268,9 @@ namespace GallaTix.Extensions.Default
         /// </summary>
         /// <param name="cachedPageRequest">The cached page request</param>
         /// <returns>A web service request from the domain request</returns>
-        public getCachedPageRequest5 ToCachedPageRequest(CachedPageRequest cachedPageRequest)
+        public getCachedPageRequest ToCachedPageRequest(CachedPageRequest cachedPageRequest)
         {
-            return new getCachedPageRequest5
+            return new getCachedPageRequest
                        {
                            parameters = cachedPageRequest.SearchParameters.ToArray(),
                            query = cachedPageRequest.UserQuery,

@@ -83,7 +83,7 @@ namespace GallaTix.Extensions.Default
         /// is set after its worker returns, and the workers catch all exceptions, so the wait
         /// always ends.
         /// </summary>
-        private void QueueThreads(getParamRequest6 searchContextRequestKey, getParamRequest6 searchContextRequest)
+        private void QueueThreads(getParamRequest searchContextRequestKey, getParamRequest searchContextRequest)
         {
             List<ManualResetEvent> list = new List<ManualResetEvent>();
 
@@ -123,7 +123,7 @@ namespace GallaTix.Extensions.Default
             {
                 try
                 {
-                    _keyResponse = _webService1.GetSearchContext(arg as getParamRequest6);
+                    _keyResponse = _webService1.GetSearchContext(arg as getParamRequest);
                 }
                 catch (Exception e)
                 {
@@ -147,7 +147,7 @@ namespace GallaTix.Extensions.Default
             {
                 try
                 {
-                    _response = _webService.GetSearchContext(arg as getParamRequest6);
+                    _response = _webService.GetSearchContext(arg as getParamRequest);
                 }
                 catch (Exception e)
                 {

@@ -6,6 +6,7 @@ using GallaTix.Factories;
 using GallaTix.Domain.WebService;
 using GallaTix.Extensions.Internal;
 using GallaTix.SearchIndexes;
+using SearchResponse = GallaTix.Domain.SearchResponse;
 
 namespace GallaTix.Extensions.Default
 {

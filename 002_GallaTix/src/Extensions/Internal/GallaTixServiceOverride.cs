@@ -30,13 +30,13 @@ namespace GallaTix.Extensions.Internal
 		/// Every parameter goes to Windsor as a config value built from its key and value strings,
 		/// so a null key or value throws here.
 		/// </summary>
-		internal ComponentRegistration<object> ToWindsorComponent(bool isSingleton)
+		internal ComponentRegistration<object> ToWindsorComponent(bool isSingleton = false)
 		{
 			var dependencies = new List<Dependency>();
 			Parameters.ForEach(x => dependencies.Add(Dependency.OnConfigValue(x.Key.ToString(), x.Value.ToString())));
 			
 			var component =
-					Component.For(Service).ImplementedBy(Implementation).DependsOn(dependencies.ToArray());
+					Castle.MicroKernel.Registration.Component.For(Service).ImplementedBy(Implementation).DependsOn(dependencies.ToArray());
 
 			// Non-singletons live per web request, and as transients outside one.
 			if(isSingleton)

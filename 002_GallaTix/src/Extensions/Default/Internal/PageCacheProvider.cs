@@ -48,7 +48,7 @@ namespace GallaTix.Extensions.Default.Internal
         {
             validator.Validate(cachedPageRequest);
 
-            getCachedPageRequest5 request = translator.ToCachedPageRequest(cachedPageRequest);
+            getCachedPageRequest request = translator.ToCachedPageRequest(cachedPageRequest);
             getCachedPageResponse response = webService.getCachedPage(new getCachedPageRequest1(request));
             return translator.ToCachedPageResponse(response);
         }

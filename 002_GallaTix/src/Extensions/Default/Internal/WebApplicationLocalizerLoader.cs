@@ -28,13 +28,13 @@ namespace GallaTix.Extensions.Default.Internal
 		}
 
         /// <summary>
-        /// Builds "&lt;application root&gt;\&lt;InstallationRelativeUrl&gt;\localization",
-        /// converting forward slashes in the configured url to backslashes first.
+        /// Builds "&lt;application root&gt;/&lt;InstallationRelativeUrl&gt;/localization" with the system's
+        /// directory separator; outside a hosted site the application root is the base directory.
         /// </summary>
         protected override string GetDirectoryPath()
         {
-            string mapPath = HostingEnvironment.MapPath("~");
-            string localizationFolderPath = Path.Combine(mapPath, string.Format("{0}\\localization", GetGallaTixConfiguration().InstallationRelativeUrl.Replace('/', '\\')));
+            string mapPath = HostingEnvironment.MapPath("~") ?? AppDomain.CurrentDomain.BaseDirectory;
+            string localizationFolderPath = Path.Combine(mapPath, GetGallaTixConfiguration().InstallationRelativeUrl.Replace('/', Path.DirectorySeparatorChar), "localization");
             return localizationFolderPath;
         }
 	}

@@ -1,0 +1,9 @@
+namespace GallaTix.UI
+{
+    /// <summary>
+    /// Marks the assembly that embeds the built-in lexicons (*lang.xml).
+    /// </summary>
+    public class UIAssembly
+    {
+    }
+}
