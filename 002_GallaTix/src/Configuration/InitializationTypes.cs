@@ -8,6 +8,8 @@ namespace GallaTix.Configuration
         NotSet,
         EPiServer,
         Code,
-        Sitecore
+        Sitecore,
+        // The name the CMS integration's start-up module uses for itself.
+        Core = EPiServer
     }
 }

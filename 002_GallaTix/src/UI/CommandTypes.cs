@@ -7,6 +7,8 @@ namespace GallaTix.UI
         ClickRegistration = 4,
         QueryCompletion = 6,
         FileMetaData = 7,
+        // The name the CMS integration uses for the file meta data command.
+        GetFileMetaInformation = FileMetaData,
         Diagnostics = 8,
         NonCachedJavascript = 9,
         Dashboard = 10,
