@@ -85,7 +85,8 @@ namespace GallaTix.Domain
             searchHit.SourceLink = hit.sourceLink;
             searchHit.SourceLinkHighlighted = hit.sourceLinkHighlighted;
             searchHit.CustomSnippet = hit.specialText;
-            searchHit.TeaserImageUrl = hit.teaserImageUrl;
+            // An empty teaser image url means none, as null does.
+            searchHit.TeaserImageUrl = string.IsNullOrEmpty(hit.teaserImageUrl) ? null : hit.teaserImageUrl;
             searchHit.Title = hit.title;
             searchHit.Result = parent;
             searchHit.Identifier = hit.dcIdentifier;

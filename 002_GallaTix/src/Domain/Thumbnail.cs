@@ -17,9 +17,12 @@ namespace GallaTix.Domain
             wsThumbnail = t;
         }
 
+        /// <summary>
+        /// No thumbnail from the service gives no wrapper, so callers can test for null.
+        /// </summary>
         internal static Thumbnail Create(WebService.Thumbnail wsThumbnail)
         {
-            return new Thumbnail(wsThumbnail);
+            return wsThumbnail == null ? null : new Thumbnail(wsThumbnail);
         }
     }
 }

@@ -15,7 +15,7 @@ namespace GallaTix.UI
                 var commandData = parser.Parse();
                 // A request with no index name goes to the first registered index, so a
                 // single-index site needs no index in its URLs.
-                var container = !string.IsNullOrEmpty(commandData.SearchIndexName) ? Common.IoC.SearchIndexContainer(commandData.SearchIndexName) : GetFirstSubcontainer();
+                var container = !string.IsNullOrEmpty(commandData.SearchIndexName) ? Common.IoC.SearchIndexContainer(commandData.SearchIndexName) : GetFirstSubcontainer(commandData);
 
                 ProcessRequest(contextWrapper, container.Resolve<HttpHandlerCommandFactory>(), commandData);
             }
@@ -32,7 +32,11 @@ namespace GallaTix.UI
             }
         }
 
-        Castle.Windsor.IWindsorContainer GetFirstSubcontainer()
+        /// <summary>
+        /// Also names the first index in the command data, so that commands which look the index
+        /// up again by name find the same one.
+        /// </summary>
+        Castle.Windsor.IWindsorContainer GetFirstSubcontainer(CommandData commandData)
         {
             // Fails with a plain message when bootstrapping registered no index, instead of an
             // index-out-of-range error further down.
@@ -45,6 +49,7 @@ namespace GallaTix.UI
             // counts as first follows the key order of SubContainers.
             var subContainers = new string[Common.IoC.SubContainers.Keys.Count];
             Common.IoC.SubContainers.Keys.CopyTo(subContainers, 0);
+            commandData.SearchIndexName = subContainers[0];
             return Common.IoC.SubContainers[subContainers[0]];
         }
 

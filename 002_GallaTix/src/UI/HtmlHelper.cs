@@ -503,9 +503,15 @@ namespace GallaTix.UI
 
         public virtual string PopularHits(string query, int numberOfHits, string language)
         {
-            return
-                string.Format(
-                    "<div>{0}-{1}-{2}</div>",query,numberOfHits,language);
+            List<Domain.SearchHit> popularHits = GeneratePopularHits(query, numberOfHits, language);
+
+            if (popularHits.Count == 0)
+                return string.Empty;
+
+            Common.TagBuilder div = BuildPopularHitsHeader();
+            BuildPopularHitsList(popularHits, ref div);
+
+            return div.ToString();
         }
 
         private void BuildPopularHitsList(List<Domain.SearchHit> popularHits, ref Common.TagBuilder div)
@@ -523,7 +529,7 @@ namespace GallaTix.UI
                     line.MergeAttribute("class", "first");
                 }
                 Common.TagBuilder a = new Common.TagBuilder("a");
-                a.MergeAttribute("href", BuildPopularHitsLink(popularHits[i].Title));
+                a.MergeAttribute("href", GetUrl(popularHits[i]));
                 a.SetInnerText(popularHits[i].Title);
                 line.InnerHtml += a.ToString();
                 list.InnerHtml += line.ToString();
@@ -539,23 +545,10 @@ namespace GallaTix.UI
             return div;
         }
 
-        private string BuildPopularHitsLink(string query)
+        private List<Domain.SearchHit> GeneratePopularHits(string query, int numberOfHits, string language)
         {
-            StringBuilder url = new StringBuilder();
-            string[] parts = query.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
-            foreach (string s in parts)
-            {
-                url.Append(s);
-                url.Append("+");
-            }
-            url.Remove(url.Length - 1, 1);
-            return url.ToString();
-        }
-
-        private List<Domain.SearchHit> GeneratePopularHits()
-        {
-            List<Domain.SearchHit> hits = new List<Domain.SearchHit>();
-            return hits;
+            return Factories.SearchIndexFactory.GetSearchIndex(SearchIndexName, new System.Globalization.CultureInfo(language))
+                .GetPopularHits(numberOfHits, query).ToList();
         }
 
         #endregion Popular Queries

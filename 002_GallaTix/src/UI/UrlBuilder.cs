@@ -484,9 +484,12 @@ namespace GallaTix.UI
             return applicationPath;
         }
 
+       /// <summary>
+       /// Points at ImageHandler, which a site maps at "thumbnail.image" under its root.
+       /// </summary>
        internal static string CreateThumbnailCachedUrl(NameValueCollection parameters)
         {
-            UrlBuilder url = new UrlBuilder(string.Format("{0}embeddedresources.gallatix/image", GetApplicationPathWithTrailingSlash()));
+            UrlBuilder url = new UrlBuilder(string.Format("{0}thumbnail.image", GetApplicationPathWithTrailingSlash()));
             // Iterating a NameValueCollection yields its keys, so each key is copied with its
             // comma-joined value.
             foreach (var param in parameters)

@@ -38,10 +38,16 @@ namespace GallaTix.Extensions.Internal
 			var component =
 					Castle.MicroKernel.Registration.Component.For(Service).ImplementedBy(Implementation).DependsOn(dependencies.ToArray());
 
-			// Non-singletons live per web request, and as transients outside one.
+			// Non-singletons live per web request, and as transients outside one. The web service
+			// client is always transient: DefaultSearchContextProvider calls its two clients from
+			// two threads at once, and one shared client fails there.
 			if(isSingleton)
 			{
 				component.LifestyleSingleton();
+			}
+			else if(Service == typeof(IGallaTixWebService))
+			{
+				component.LifestyleTransient();
 			}
 			else
 			{

@@ -7,8 +7,12 @@ namespace GallaTix.UI.WebControls
     {
         protected override void Render(HtmlTextWriter writer)
         {
-            // Renders the paginator limited to the configured number of visible pages.
-            writer.Write(SearchData.HtmlHelper.ResultPaginator(SearchData.NumberOfVisiblePaginatorPages, SearchData.SearchResult));
+            // Renders the paginator limited to the configured number of visible pages, once a
+            // search result exists.
+            if (SearchData.SearchResult != null)
+            {
+                writer.Write(SearchData.HtmlHelper.ResultPaginator(SearchData.NumberOfVisiblePaginatorPages, SearchData.SearchResult));
+            }
         }
     }
 }

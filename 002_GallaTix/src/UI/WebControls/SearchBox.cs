@@ -7,14 +7,13 @@ namespace GallaTix.UI.WebControls
     public class SearchBox : GallaTixWebControlBase
     {
         /// <summary>
-        /// This property is not read here; the autocomplete script is registered only when
-        /// SearchData.EnableAutoComplete is true.
+        /// Registers the autocomplete script on load, as SearchData.EnableAutoComplete does.
         /// </summary>
         public bool EnableAutoComplete { get; set; }
 
         protected override void OnLoad(EventArgs e)
         {
-            if (SearchData.EnableAutoComplete)
+            if (EnableAutoComplete || SearchData.EnableAutoComplete)
             {
                 // Registering under a fixed key means the script block is added once per page even
                 // with several search boxes.
