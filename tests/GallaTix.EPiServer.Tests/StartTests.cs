@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using Xunit;
 
@@ -18,6 +19,18 @@ namespace GallaTix.EPiServer.Tests
             Assert.Equal(new[] { "IEPiServerVersionHelper" }, v5.GetServices().Select(s => s.Service.Name));
             Assert.Equal("GallaTix.EPiServer.Support.v7-0", v7.GetType().Assembly.GetName().Name);
             Assert.Contains(v7.GetServices(), s => s.Service == typeof(EPiServerEventsManager));
+        }
+
+        [Fact]
+        public void VersionTextNamesTheCmsVersionOfEPiServerDll()
+        {
+            var file = FileVersionInfo.GetVersionInfo(typeof(global::EPiServer.DataFactory).Assembly.Location);
+
+            var version = new EPiServerVersion();
+
+            Assert.Equal("EPiServer", version.Plugin);
+            Assert.Equal(7, file.FileMajorPart);
+            Assert.Contains(string.Format("plugin: EPiServer (EPiServer {0}.{1},", file.FileMajorPart, file.FileMinorPart), version.ToString());
         }
     }
 }
