@@ -59,13 +59,14 @@ namespace GallaTix.Tests
         }
 
         /// <summary>
-        /// Bootstraps the core with one index, "live", on this server, outside any web request.
+        /// Bootstraps the core with one index, "live", on this server, outside any web request,
+        /// and the indices of the site configuration (by default site.config).
         /// </summary>
-        public void Bootstrap()
+        public void Bootstrap(string configFilePath = null)
         {
             WebUtility.Context = new HttpContextWrapper(new HttpContext(new HttpRequest("", "http://localhost/search", ""), new HttpResponse(new StringWriter())));
             BootStrapper.Reset();
-            var configuration = new WebGallaTixConfiguration { ConfigFilePath = BootstrapTests.SiteConfig };
+            var configuration = new WebGallaTixConfiguration { ConfigFilePath = configFilePath ?? BootstrapTests.SiteConfig };
             configuration.RegisterSearchIndex(new GallaTixSearchIndexConfiguration("live", "Live", Url, "default", "default", "search"));
             BootStrapper.Initialize(configuration);
         }

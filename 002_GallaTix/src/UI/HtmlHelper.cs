@@ -1187,9 +1187,9 @@ namespace GallaTix.UI
             {
                 string si = UserSession.SessionId;
 
-                if (System.Web.HttpContext.Current.Request.UrlReferrer != null)
+                if (Common.WebUtility.Context.Request.UrlReferrer != null)
                 {
-                    UrlBuilder heu = new UrlBuilder(System.Web.HttpContext.Current.Request.UrlReferrer.ToString());
+                    UrlBuilder heu = new UrlBuilder(Common.WebUtility.Context.Request.UrlReferrer.ToString());
 
                     string hsi = heu.GetParam("si");
 
