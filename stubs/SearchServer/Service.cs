@@ -22,10 +22,11 @@ class Service
     readonly Index ix; readonly int port;
     readonly DateTime started = DateTime.Now;
     int lastResponseId;
-    class Served { public string Text, Lang; public int Hits; public DateTime Time; }
+    class Served { public string Text, Lang, Tokens; public int Hits; public DateTime Time; }
     class Click { public string Url, User; public int Mode, ResponseId, HitNr; public DateTime Time; }
     readonly List<Served> served = new List<Served>();
     readonly List<Click> clicks = new List<Click>();
+    readonly List<string> notified = new List<string>();
     public static readonly string Version = typeof(Service).Assembly.GetName().Version.ToString();
 
     public Service(Index index, int port) { ix = index; this.port = port; }
@@ -186,7 +187,7 @@ class Service
                   + (nBatch > 1 ? string.Format(sv ? ", visar {0}–{1}" : ", showing {0}–{1}", (batch - 1) * pageSize + 1, (batch - 1) * pageSize + page.Length) : "");
 
             if (q.Visible.Trim().Length > 0 && batch == 1 && P(p, "nonInteractive") != "True")
-                served.Add(new Served { Text = Regex.Replace(q.Visible.ToLowerInvariant().Replace(",", " ").Replace("\"", "").Replace("\\", ""), @"\s+", " ").Trim(), Lang = ilang, Hits = total, Time = DateTime.Now });
+                served.Add(new Served { Text = Regex.Replace(q.Visible.ToLowerInvariant().Replace(",", " ").Replace("\"", "").Replace("\\", ""), @"\s+", " ").Trim(), Lang = ilang, Tokens = S(req, "userTokens"), Hits = total, Time = DateTime.Now });
             var id = NextId();
             summary = string.Format("\"{0}\" {1} hits, page {2}/{3}, rid {4}", S(req, "query"), total, batch, nBatch, id);
             return SearchXml(q.Visible, message, total, total == 0 ? 0 : (batch - 1) * pageSize + 1, pageSize, batch, nBatch, page, images,
@@ -223,7 +224,9 @@ class Service
             E("metaAttributes", P(p, "metaAttributes") != "False" ? d.Meta.Select(a => E("MetaAttr", E("name", a.Key), E("value", a.Value))) : null),
             E("metaDescription", d.Description), E("modDate", Date(d.Modified)), E("sourceLink", d.Url),
             E("sourceLinkHighlighted", Text_.Mark(d.Url, q.IsQueryWord)), E("specialText", ""), E("teaserImageUrl", thumb),
-            E("title", Text_.Mark(title, q.IsQueryWord)), E("dcIdentifier", d.Url), E("hitNr", hitNr));
+            // The identifier: a CMS page's ID from its EPI.ID meta tag (the integration checks the
+            // reader's access to that page), else the URL.
+            E("title", Text_.Mark(title, q.IsQueryWord)), E("dcIdentifier", d.MetaValue("EPI.ID") ?? d.Url), E("hitNr", hitNr));
     }
 
     bool BetMatches(Query q, BetDef b)
@@ -451,12 +454,17 @@ class Service
     }
 
     // --- notify ---------------------------------------------------------------------------------
+    // Each URL is fetched at once and again a moment later, as a real server crawls what it is
+    // notified of a while later: a CMS notifies a page just before it deletes or moves it, and the
+    // second fetch finds it gone. The statistics page lists the URLs.
     XElement DoNotify(XElement req, out string summary)
     {
         var urls = C(req, "urls")?.Descendants().Where(e => !e.HasElements).Select(e => e.Value.Trim()).Where(u => u.Length > 0).ToList() ?? new List<string>();
         if (urls.Count == 0) urls = req?.Elements().Where(e => e.Name.LocalName == "urls" && !e.HasElements).Select(e => e.Value.Trim()).ToList() ?? urls;
         var ok = urls.Count > 0;
         foreach (var u in urls) ok &= ix.Refresh(u);
+        lock (notified) notified.AddRange(urls);
+        System.Threading.Tasks.Task.Delay(1000).ContinueWith(_ => urls.ForEach(u => ix.Refresh(u)));
         summary = string.Format("{0} url(s) ok={1}", urls.Count, ok);
         return E("doNotifyResponse", E("response", E("ok", ok)));
     }
@@ -472,15 +480,17 @@ class Service
             sb.AppendFormat("<h2>Documents: {0}</h2><ul>{1}</ul>", ix.Docs.Count,
                 string.Concat(ix.Langs.Select(l => string.Format("<li>{0}: {1}</li>", h(l.Key), ix.Docs.Count(d => d.Lang == l.Key)))));
             var qs = served.Where(s => string.IsNullOrEmpty(lang) || s.Lang == lang).ToList();
-            sb.AppendFormat("<h2>Queries served{0}: {1}</h2><table border=\"1\"><tr><th>Query</th><th>Language</th><th>Count</th><th>Hits (last)</th></tr>",
+            sb.AppendFormat("<h2>Queries served{0}: {1}</h2><table border=\"1\"><tr><th>Query</th><th>Language</th><th>Count</th><th>Hits (last)</th><th>User tokens (last)</th></tr>",
                 string.IsNullOrEmpty(lang) ? "" : " (" + h(lang) + ")", qs.Count);
             foreach (var g in qs.GroupBy(s => new { s.Text, s.Lang }).OrderByDescending(g => g.Count()).ThenBy(g => g.Key.Text))
-                sb.AppendFormat("<tr><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td></tr>", h(g.Key.Text), h(g.Key.Lang), g.Count(), g.Last().Hits);
+                sb.AppendFormat("<tr><td>{0}</td><td>{1}</td><td>{2}</td><td>{3}</td><td>{4}</td></tr>", h(g.Key.Text), h(g.Key.Lang), g.Count(), g.Last().Hits, h(g.Last().Tokens ?? ""));
             sb.AppendFormat("</table><h2>Clicks: {0}</h2><table border=\"1\"><tr><th>URL</th><th>Mode</th><th>Count</th></tr>", clicks.Count);
             var modes = new[] { "Hit", "BestBet", "PageLoad", "Conversion" };
             foreach (var g in clicks.GroupBy(c => new { c.Url, c.Mode }).OrderByDescending(g => g.Count()).ThenBy(g => g.Key.Url))
                 sb.AppendFormat("<tr><td>{0}</td><td>{1}</td><td>{2}</td></tr>", h(g.Key.Url), modes[g.Key.Mode], g.Count());
         }
-        return sb.Append("</table></body></html>").ToString();
+        lock (notified)
+            sb.AppendFormat("</table><h2>Notified: {0}</h2><ol>{1}</ol>", notified.Count, string.Concat(notified.Select(u => "<li>" + h(u) + "</li>")));
+        return sb.Append("</body></html>").ToString();
     }
 }

@@ -69,12 +69,28 @@ namespace GallaTix.EPiServer.Tests
         }
 
         /// <summary>
+        /// As Get, from the user agent ("GallaTixCrawler/1.0") at the caller's address ("192.0.2.7").
+        /// </summary>
+        public SiteResponse Get(string path, string query, string userAgent, string remoteAddress)
+        {
+            return _remote.Get(path, query, userAgent, remoteAddress);
+        }
+
+        /// <summary>
         /// Runs the code in the site's application domain, outside a request, and gives back its
         /// (serializable) result. A lambda that captures nothing crosses the domains.
         /// </summary>
         public T Run<T>(Func<T> code)
         {
             return (T)_remote.Run(code);
+        }
+
+        /// <summary>
+        /// As Run, with a (serializable) argument for the code.
+        /// </summary>
+        public T Run<TArg, T>(Func<TArg, T> code, TArg arg)
+        {
+            return (T)_remote.Run(code, arg);
         }
 
         public void Dispose()
@@ -141,6 +157,19 @@ namespace GallaTix.EPiServer.Tests
             {
                 return code.DynamicInvoke();
             }
+
+            public SiteResponse Get(string path, string query, string userAgent, string remoteAddress)
+            {
+                var request = new ClientRequest(path, query, userAgent, remoteAddress);
+                HttpRuntime.ProcessRequest(request);
+                request.Done.WaitOne(TimeSpan.FromMinutes(2));
+                return new SiteResponse { Status = request.Status, Body = request.Body.ToArray() };
+            }
+
+            public object Run(Delegate code, object arg)
+            {
+                return code.DynamicInvoke(arg);
+            }
         }
 
         /// <summary>
@@ -165,6 +194,8 @@ namespace GallaTix.EPiServer.Tests
 
             public override string GetPathInfo() { return string.Empty; }
 
+            public override string GetRawUrl() { return string.IsNullOrEmpty(GetQueryString()) ? _path : _path + "?" + GetQueryString(); }
+
             public override string GetFilePathTranslated() { return Path.Combine(HttpRuntime.AppDomainAppPath, _path.Substring(1)); }
 
             public override void SendStatus(int statusCode, string statusDescription) { Status = statusCode; }
@@ -178,6 +209,28 @@ namespace GallaTix.EPiServer.Tests
             }
 
             public override void EndOfRequest() { Done.Set(); }
+        }
+
+        /// <summary>
+        /// A request with a user agent, from an address.
+        /// </summary>
+        private class ClientRequest : Request
+        {
+            private readonly string _userAgent;
+            private readonly string _remoteAddress;
+
+            public ClientRequest(string path, string query, string userAgent, string remoteAddress) : base(path, query)
+            {
+                _userAgent = userAgent;
+                _remoteAddress = remoteAddress;
+            }
+
+            public override string GetRemoteAddress() { return _remoteAddress; }
+
+            public override string GetKnownRequestHeader(int index)
+            {
+                return index == HeaderUserAgent ? _userAgent : base.GetKnownRequestHeader(index);
+            }
         }
     }
 

@@ -124,8 +124,9 @@ namespace GallaTix.SearchIndexes
 
         private SearchResponse InternalSearch(string searchPageName, string userQuery, params SearchRequest[] searchRequests)
         {
-            Logger.Info(string.Format("Begin search - Search Page: {0}, Query: {1}, Number of Search Requests: {2}",
-                                      searchPageName, userQuery, searchRequests.Count()));
+            // Names the index, so that the log can be filtered by index.
+            Logger.Info(string.Format("Begin search - Search Index: {0}, Search Page: {1}, Query: {2}, Number of Search Requests: {3}",
+                                      Name, searchPageName, userQuery, searchRequests.Count()));
 
             #region Validering
 

@@ -41,8 +41,9 @@ public static class CmsHost
 
     static void Message(string text) { lock (_messages) _messages.Add(text); Trace.WriteLine("CMS stand-in: " + text); }
 
-    // Once per process: loads the data file (appSettings "EPiServer:DataFile", default
-    // ~/App_Data/cms-data.xml), then starts the plug-ins of the application's assemblies.
+    // Once per process: serves the framework master page (MasterPageProvider), loads the data file
+    // (appSettings "EPiServer:DataFile", default ~/App_Data/cms-data.xml), then starts the plug-ins
+    // of the application's assemblies.
     public static void Start()
     {
         lock (_lock)
@@ -50,6 +51,7 @@ public static class CmsHost
             if (_started) return;
             _started = true;
         }
+        if (HostingEnvironment.IsHosted) HostingEnvironment.RegisterVirtualPathProvider(new MasterPageProvider());
         string file = Setting("EPiServer:DataFile", "~/App_Data/cms-data.xml");
         string path = HostingEnvironment.IsHosted ? HostingEnvironment.MapPath(file)
             : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file.TrimStart('~', '/'));

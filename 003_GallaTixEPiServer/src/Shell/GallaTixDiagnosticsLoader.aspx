@@ -1,0 +1,2 @@
+<%@ Page Language="C#" Inherits="GallaTix.EPiServer.Shell.GallaTixDiagnosticsLoader" %>
+<%= _helper.RenderDiagnosticsPage(_helper.ConfigurationDiagnostics.GetSearchIndex(Request.QueryString["sn"])).Replace("</head>", RenderStylesheet(this) + "</head>") %>
