@@ -96,7 +96,7 @@ public class DefaultLocalizer : ILocalizable, IGallaTixOverridable
         List<string> lexiconFiles = Enumerable.ToList(Enumerable.Where(assembly.GetManifestResourceNames().ToList(), f => f.EndsWith("lang.xml")));
         // The language code is taken from fixed characters 30 and 31 of the resource name, so the
         // resource naming must keep that layout; duplicate codes throw.
-        lexiconFiles.ForEach(f => lexicons.Add(f.Substring(30, 2), new StreamReader(assembly.GetManifestResourceStream(f)).ReadToEnd()));
+        lexiconFiles.ForEach(f => { using (var reader = new StreamReader(assembly.GetManifestResourceStream(f))) lexicons.Add(f.Substring(30, 2), reader.ReadToEnd()); });
         return lexicons;
     }
 

@@ -225,6 +225,9 @@ namespace GallaTix.Tests
 
             Assert.Equal("var gallaTix = {searchIndexName: 'live',sessionId: '" + Visitor + "',rootPath:'/',sl:'en-US',autoCompleteSearchBoxJSSelector:'input.ess-searchbox',searchButtonJSSelector:'input.ess-searchbutton'};", settings);
             Assert.Equal("document.getElementById('si').value=gallaTix.sessionId;", Get("/noncachedjavascript.gallatix/sessionid?sn=live&sl=en-US").Text);
+
+            // A selector with quotes stays inside its string.
+            Assert.Contains("autoCompleteSearchBoxJSSelector:'input[name=\\u0027query\\u0027]',", Get("/noncachedjavascript.gallatix/gallatix?sn=live&bxs=input%5bname%3d%27query%27%5d&bts=input.ess-searchbutton&sl=en-US").Text);
         }
 
         [Fact]
@@ -265,6 +268,8 @@ namespace GallaTix.Tests
             Assert.Equal(EmbeddedResourceTypes.js, parse("/h.gallatix?sht=2&fid=gallatix").EmbeddedResourceTypes);
             Assert.Equal(EmbeddedResourceTypes.image, parse("/h.gallatix?sht=5&f=logo.png").EmbeddedResourceTypes);
             Assert.Equal("sessionid", parse("/noncachedjavascript.gallatix/sessionid?sn=live").NonCachedJsMethodName);
+            // A value without a name is left out.
+            Assert.Equal("live", parse("/noncachedjavascript.gallatix/sessionid?nocache&sn=live").SearchIndexName);
             Assert.Equal("ca", parse("/autocomplete.gallatix?Q=ca").Query);
             Assert.Equal(CommandTypes.CachedPage, parse("/cachedpage.gallatix?query=cars").CommandType);
             Assert.Equal(CommandTypes.Diagnostics, parse("/h.gallatix?sht=8").CommandType);

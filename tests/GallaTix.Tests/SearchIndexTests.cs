@@ -193,10 +193,44 @@ namespace GallaTix.Tests
         }
 
         [Fact]
+        public void ContextOlderThanTheIndexIsRefreshedOnceAndTheSearchAnswers()
+        {
+            BootStrapper.Reset();
+            var configuration = new WebGallaTixConfiguration(GallaTixServiceOverride<IGallaTixOverridable>.For<ISearchContextProvider>().ImplementedBy<StaleContextProvider>()) { ConfigFilePath = BootstrapTests.SiteConfig };
+            configuration.RegisterSearchIndex(new GallaTixSearchIndexConfiguration("live", "Live", _server.Url, "default", "default", "search"));
+            BootStrapper.Initialize(configuration);
+
+            var search = System.Threading.Tasks.Task.Run(() => Search("bicycles"));
+
+            Assert.True(search.Wait(TimeSpan.FromSeconds(30)));
+            Assert.True(search.Result.TotalNumberOfHits > 0);
+        }
+
+        [Fact]
         public void UnknownIndexAndMissingServerFail()
         {
             Assert.Throws<KeyNotFoundException>(() => SearchIndexFactory.GetSearchIndex("nosuchindex", English));
             Assert.ThrowsAny<Exception>(() => SearchIndexFactory.GetSearchIndex("main", English).Search("search", "bicycles", new SearchRequest()));
+        }
+    }
+
+    /// <summary>
+    /// The server's context, dated a day before the index it describes.
+    /// </summary>
+    public class StaleContextProvider : ISearchContextProvider
+    {
+        private readonly ISearchContextProvider _provider;
+
+        public StaleContextProvider(IGallaTixTranslator translator, IGallaTixWebService webService, IGallaTixWebService webService1, SearchContextConfiguration configuration)
+        {
+            _provider = new Extensions.Default.DefaultSearchContextProvider(translator, webService, webService1, configuration);
+        }
+
+        public SearchContext Fetch(string uiLanguage)
+        {
+            var context = _provider.Fetch(uiLanguage);
+            context.LastUpdated = context.LastUpdated.AddDays(-1);
+            return context;
         }
     }
 }

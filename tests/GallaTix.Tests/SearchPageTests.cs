@@ -85,6 +85,7 @@ namespace GallaTix.Tests
             // The helper's parts of the page: facet links keep the query, popular hits link to hits.
             Assert.Contains("href=\"/Default.aspx?query=bicycle&amp;nh=2&amp;so=date_Descending&amp;fv=", data.HtmlHelper.ResultFacetList(result));
             Assert.Contains("href=\"http://www.example.com/", data.HtmlHelper.PopularHits("bicycle", 3));
+            Assert.Contains("<time datetime=\"", HtmlHelperFactory.Get<Html5Helpers>("live", English).Result(result));
         }
 
         [Fact]

@@ -56,9 +56,10 @@ namespace GallaTix.Tests
             Assert.Equal(5, request.NumberOfHitsPerPage);
             Assert.Equal(new[] { "date Ascending", "relevance Descending" }, request.SortOrders.Select(s => s.Field + " " + s.SortDirection));
 
-            // Without parameters, and with numbers that do not parse, the request keeps its defaults.
+            // Without parameters, and with numbers or sort orders that do not parse, the request
+            // keeps its defaults.
             Assert.Equal("", new UrlParameterParser(_context, new NameValueCollection()).UserQuery);
-            foreach (var defaults in new[] { Parse(""), Parse("pn=two&nh=&so=") })
+            foreach (var defaults in new[] { Parse(""), Parse("pn=two&nh=&so="), Parse("so=date%2cdate_Sideways") })
             {
                 Assert.Empty(defaults.FacetValues);
                 Assert.Equal(1, defaults.PageNumber);

@@ -53,7 +53,8 @@ namespace GallaTix.Diagnostics
         public LiveSearchIndexDiagnostics GetLiveDiagnostics()
         {
             UpdateRealTimeProperties();
-            return new LiveSearchIndexDiagnostics(_properties, _searchResponse.Results.First().Message);
+            // Each snapshot gets its own copy of the properties.
+            return new LiveSearchIndexDiagnostics(new Dictionary<string, string>(_properties), _searchResponse.Results.First().Message);
         }
 
         private void UpdateRealTimeProperties()

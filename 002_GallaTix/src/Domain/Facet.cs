@@ -327,7 +327,7 @@ namespace GallaTix.Domain
 
             // A facet is added only when the service returned at least one partition.
             if(items.Count()>0)
-                result.Add(new Facet(values) { Id = facet.Id, Key = facet.Key, Text = facet.Text, Type = facet.Type});
+                result.Add(new Facet(values) { Id = facet.Id, Key = facet.Key, Text = facet.Text, Type = facet.Type, UiType = facet.UiType});
         }
     }
 }

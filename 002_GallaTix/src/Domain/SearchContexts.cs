@@ -26,13 +26,15 @@ namespace GallaTix.Domain
         /// <returns>The search context with the specified name.</returns>
         public SearchContext this[string name] {
             get {
-                if (!SearchContextsItem.ContainsKey(name)) {
-                    // A fresh null context is built on each miss, so callers get an expired, empty
-                    // context instead of null.
-                    return new NullSearchContext();
-                }
+                lock (_lockItem) {
+                    if (!SearchContextsItem.ContainsKey(name)) {
+                        // A fresh null context is built on each miss, so callers get an expired,
+                        // empty context instead of null.
+                        return new NullSearchContext();
+                    }
 
-                return SearchContextsItem[name];
+                    return SearchContextsItem[name];
+                }
             }
         }
 
@@ -41,6 +43,7 @@ namespace GallaTix.Domain
         /// </summary>
         public void Expire()
         {
+            lock (_lockItem)
             foreach (var sc in SearchContextsItem)
             {
                 sc.Value.Expired = true;
@@ -54,20 +57,23 @@ namespace GallaTix.Domain
 		{
 		  // Adding an existing name overwrites it, so reloading a context never throws for a
 		  // duplicate key.
-		  if (SearchContextsItem.ContainsKey(name))
+		  lock (_lockItem)
 		  {
-		    SearchContextsItem[name] = searchContext;
-			return;
+		    if (SearchContextsItem.ContainsKey(name))
+		    {
+		      SearchContextsItem[name] = searchContext;
+		      return;
+		    }
+		    SearchContextsItem.Add(name, searchContext);
 		  }
-		  SearchContextsItem.Add(name, searchContext);
 		}
 
 		public IDictionary<string, SearchContext> SearchContextsItem
 		{
 			get
 			{
-                // The lock covers only fetching the reference; reads and writes on the returned
-                // dictionary run outside it.
+                // The lock here covers only fetching the reference; the indexer, Add and Expire
+                // hold it around their reads and writes on the dictionary.
                 lock (_lockItem)
 				  return _searchContexts;
 			}

@@ -202,9 +202,8 @@ namespace GallaTix.Domain
         /// <returns></returns>
         public override int GetHashCode()
         {
-            // The hash uses the field's exact case while Equals ignores case, so "Date" and "date"
-            // are equal but hash differently.
-            return string.Format("{0}{1})",Field,SortDirection).GetHashCode();
+            // The field is upper-cased, as Equals ignores case, so "Date" and "date" hash alike.
+            return string.Format("{0}{1})",Field.ToUpperInvariant(),SortDirection).GetHashCode();
         }
 
         internal static SortOrder[] Create(string sortOrders)

@@ -9,11 +9,12 @@ namespace GallaTix.Factories
 {
 	internal class FacetFactory
 	{
+		[System.ThreadStatic]
 		private static ILocalizable _localizable;
 
 		/// <summary>
-		/// The localizer is kept in a static field, so calls from several threads can overwrite
-		/// each other's.
+		/// The localizer is kept in a field of the calling thread, so calls from several threads
+		/// keep their own.
 		/// </summary>
 		internal static List<Facet> Create(WebService.Age[] ages, WebService.Category[] categories, WebService.Lang[] languages, WebService.DocType[] docTypes, string language, ILocalizable localizable)
 		{

@@ -71,10 +71,9 @@ namespace GallaTix.Stubs
 
         private int GetTotalNumberOfPaginationPages(SearchRequest request)
         {
-            // Uses integer division plus one, so 17 hits at 10 per page gives 2 pages, and 17 at
-            // 17 per page also gives 2. A null NumberOfHitsPerPage gives 1; zero throws
-            // DivideByZeroException.
-            var noOfHits = (17 / request.NumberOfHitsPerPage).GetValueOrDefault(0) + 1;
+            // Rounds up, so 17 hits at 10 per page gives 2 pages, and 17 at 17 per page gives 1.
+            // A null NumberOfHitsPerPage gives 1; zero throws DivideByZeroException.
+            var noOfHits = ((17 + request.NumberOfHitsPerPage - 1) / request.NumberOfHitsPerPage).GetValueOrDefault(1);
             return noOfHits; 
         }
 

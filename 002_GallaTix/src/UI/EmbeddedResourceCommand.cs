@@ -99,7 +99,8 @@ namespace GallaTix.UI
                     return string.Empty;
                 }
 
-                embeddedResourceString.Append(new StreamReader(resourceStream).ReadToEnd());
+                using (var reader = new StreamReader(resourceStream))
+                    embeddedResourceString.Append(reader.ReadToEnd());
             }
 
             if (minified)
@@ -141,7 +142,8 @@ namespace GallaTix.UI
             // The buffer is sized from the stream length, so the resource stream must report its
             // length.
             var bytesInStream = new byte[resourceStream.Length];
-            resourceStream.Read(bytesInStream, 0, (int)resourceStream.Length);
+            using (resourceStream)
+                resourceStream.Read(bytesInStream, 0, (int)resourceStream.Length);
 
             return bytesInStream;
         }

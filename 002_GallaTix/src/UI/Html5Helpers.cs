@@ -29,15 +29,15 @@ namespace GallaTix.UI
 
         protected override TagBuilder GetHitDateTime(string time)
         {
-            // The time string goes into a datetime attribute on the element itself.
-            var date = new TagBuilder("datetime");
+            // The time string goes into the datetime attribute of a time element.
+            var date = new TagBuilder("time");
             date.MergeAttribute("datetime",time);
             return date;
         }
 
         protected override void AddSortOrderAttributes(ref TagBuilder menu)
         {
-            menu.MergeAttribute("label", "/gallatix/search/sortby");
+            menu.MergeAttribute("label", Translator.Get("/gallatix/search/sortby"));
         }
 
         protected override void AddSearchBoxAttributes(ref TagBuilder textBox)

@@ -112,10 +112,13 @@ namespace GallaTix.UI
             html = string.Empty;
 
             string sourceLink = Common.WebUtility.Context.Request.Params["hu"];
+            // Only a web address becomes a link; any other scheme links nowhere.
+            Uri sourceUri;
+            string sourceHref = Uri.TryCreate(sourceLink, UriKind.Absolute, out sourceUri) && (sourceUri.Scheme == Uri.UriSchemeHttp || sourceUri.Scheme == Uri.UriSchemeHttps) ? sourceLink : "#";
 
             string warning =
                 Translator.Get("/gallatix/kwic/pageupdated") +
-                " <a href=\"" + HttpUtility.HtmlAttributeEncode(sourceLink) + "\">" +
+                " <a href=\"" + HttpUtility.HtmlAttributeEncode(sourceHref) + "\">" +
                  Translator.Get("/gallatix/kwic/thelatestversion") + "</a>.";
 
             string description = GenerateCacheDescription(cachedPage);
@@ -134,7 +137,7 @@ namespace GallaTix.UI
             strong.InnerHtml += Translator.Get("/gallatix/kwic/savedcopy");
 
             Common.TagBuilder a = new Common.TagBuilder("a");
-            a.MergeAttribute("href", sourceLink);
+            a.MergeAttribute("href", sourceHref);
             a.MergeAttribute("target", "_self");
             a.InnerHtml += HttpUtility.HtmlEncode(sourceLink);
             strong.InnerHtml += a;
@@ -211,8 +214,8 @@ namespace GallaTix.UI
             script.InnerHtml += "SIPN_kwicLast = '#kwic" + (cachedPage.MarkedQueryTerms - 1) + "';\n";
             script.InnerHtml += "SIPN_baseUrl = '" + HttpUtility.JavaScriptStringEncode(baseUrl) + "';\n";
             script.InnerHtml += "SIPN_kwicFirst = '#kwic0';\n";
-            script.InnerHtml += "SIPN_showInfoString = '" + showInfoString + "';\n";
-            script.InnerHtml += "SIPN_hideInfoString = '" + hideInfoString + "';\n";
+            script.InnerHtml += "SIPN_showInfoString = '" + HttpUtility.JavaScriptStringEncode(showInfoString) + "';\n";
+            script.InnerHtml += "SIPN_hideInfoString = '" + HttpUtility.JavaScriptStringEncode(hideInfoString) + "';\n";
             script.InnerHtml += "//-->\n";
 
             return script;
@@ -244,7 +247,7 @@ namespace GallaTix.UI
             string result = markedQueryTerms > 0
                                 ? "<strong>" + markedQueryTerms + "</strong> " +
                                   Translator.Get(string.Format("/gallatix/kwic/{0}", type)) + " "
-                                : "<strong>" + Translator.Get(string.Format("/gallatix/kwic/no", type)) + " ";
+                                : "<strong>" + Translator.Get(string.Format("/gallatix/kwic/no", type)) + "</strong> ";
 
             return result +
                 Translator.Get("/gallatix/kwic/thatmatch") + " <strong>" + HttpUtility.HtmlEncode(query) + "</strong> " +
@@ -1199,11 +1202,11 @@ namespace GallaTix.UI
                 StringBuilder script = new StringBuilder();
                 script.Append("var gallaTix = {");
                 script.Append(string.Format("searchIndexName: '{0}',", searchIndexName));
-                script.Append(string.Format("sessionId: '{0}',", si));
+                script.Append(string.Format("sessionId: '{0}',", HttpUtility.JavaScriptStringEncode(si)));
                 script.Append(string.Format("rootPath:'{0}',", GetApplicationPathWithTrailingSlash()));
                 script.Append(string.Format("sl:'{0}',", Translator.CultureInfo));
-                script.Append(string.Format("autoCompleteSearchBoxJSSelector:'{0}',", autoCompleteSearchBoxJSSelector));
-                script.Append(string.Format("searchButtonJSSelector:'{0}'", searchButtonJSSelector));
+                script.Append(string.Format("autoCompleteSearchBoxJSSelector:'{0}',", HttpUtility.JavaScriptStringEncode(autoCompleteSearchBoxJSSelector)));
+                script.Append(string.Format("searchButtonJSSelector:'{0}'", HttpUtility.JavaScriptStringEncode(searchButtonJSSelector)));
                 script.Append("};");
                 return script.ToString();
             }
@@ -1341,6 +1344,7 @@ namespace GallaTix.UI
                 {
                     header.SetInnerText(Translator.Get("/gallatix/statisticsplugin/nosearchindices"));
                 }
+                else throw;
                 return title + header.ToString();
             }
         }
@@ -1417,13 +1421,12 @@ namespace GallaTix.UI
             Common.TagBuilder SectionHeader = new Common.TagBuilder("h2");
             SectionHeader.SetInnerText(Translator.Get("/gallatix/search/recommendations"));
             Common.TagBuilder HitList =  new Common.TagBuilder("ol");
-            SectionHeader.InnerHtml += HitList;
             foreach (Domain.SearchHit hit in hits)
             {
                 HitList.InnerHtml += Recommendation_Item(hit);
             }
             
-            return HitList.ToString();
+            return SectionHeader.ToString() + HitList;
         }
         protected virtual String Recommendation_Item(SearchHit hit)
         {
@@ -1566,7 +1569,7 @@ namespace GallaTix.UI
             a.SetInnerText("⇨");
             a.MergeAttribute("href", pages.NextUrl);
             a.MergeAttribute("rel", "next");
-            a.AddCssClass("relativeNavigation");
+            a.AddCssClass("ess-relativeNavigation");
             
             return a.ToString();
         }

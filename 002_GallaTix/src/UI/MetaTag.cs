@@ -40,8 +40,9 @@ namespace GallaTix.UI
 
         public String CreateMetaTag(T data)
         {
-            // A content function, when set, takes precedence over fixed content.
-            var content = _contentFunction == null ? _content : _contentFunction(data);
+            // A content function, when set, takes precedence over fixed content; the values of a
+            // function of several values are joined with ", ".
+            var content = _contentFunction != null ? _contentFunction(data) : _contentFunctions != null ? string.Join(", ", _contentFunctions(data)) : _content;
             // Empty or null content yields an empty string, so no meta element with blank content
             // is written.
             if (string.IsNullOrEmpty(content)) return string.Empty;
@@ -52,9 +53,8 @@ namespace GallaTix.UI
 
         public override string ToString()
         {
-            // Casting a bare object to T fails for any T other than object, so this works only
-            // through the non-generic MetaTag.
-            return CreateMetaTag((T)new object());
+            // No data item is at hand, so a content function gets T's default value.
+            return CreateMetaTag(default(T));
         }
     }
 

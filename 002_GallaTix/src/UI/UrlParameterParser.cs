@@ -149,10 +149,12 @@ namespace GallaTix.UI
             {
                 var sortOrders = new List<SortOrder>();
                 // Each item must be "field_direction", for example "date_Descending". Items
-                // without an underscore throw IndexOutOfRangeException.
-                value.Split(',').ToList().ForEach(v => sortOrders.Add(new SortOrder(v.Split('_')[0], EnumHelper.Parse<SortDirection>(v.Split('_')[1]))));
+                // without an underscore or with an unknown direction are left out; without a
+                // valid item the request keeps its sort orders.
+                value.Split(',').Where(v => v.Split('_').Length > 1 && Enum.TryParse<SortDirection>(v.Split('_')[1], true, out _)).ToList().ForEach(v => sortOrders.Add(new SortOrder(v.Split('_')[0], EnumHelper.Parse<SortDirection>(v.Split('_')[1]))));
 
-                request.SortOrders = sortOrders;
+                if (sortOrders.Any())
+                    request.SortOrders = sortOrders;
             }
 
             // Runs even with an empty value, so existing sort orders also get BuiltIn copied from

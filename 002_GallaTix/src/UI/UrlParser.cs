@@ -39,10 +39,11 @@ namespace GallaTix.UI
 
             NameValueCollection queryString = HttpUtility.ParseQueryString(Uri.Query);
 
-            // Keys are matched case-insensitively, and unknown keys are ignored.
+            // Keys are matched case-insensitively, and unknown keys, or values without a key, are
+            // ignored.
             foreach (string key in queryString.AllKeys)
             {
-                switch (key.ToLower())
+                switch ((key ?? string.Empty).ToLower())
                 {
                     case "sn":
                         data.SearchIndexName = queryString[key];
@@ -209,7 +210,7 @@ namespace GallaTix.UI
         {
             // The key is checked case-insensitively, and the NameValueCollection indexer also
             // ignores case.
-            if (parameters.AllKeys.Any(x => x.Equals("filename", StringComparison.InvariantCultureIgnoreCase)))
+            if (parameters.AllKeys.Any(x => string.Equals(x, "filename", StringComparison.InvariantCultureIgnoreCase)))
             {
                 cmdData.FileHandlerPath = parameters["filename"];
             }

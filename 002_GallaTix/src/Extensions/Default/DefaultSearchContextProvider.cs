@@ -38,7 +38,7 @@ namespace GallaTix.Extensions.Default
         /// <summary>
         /// Fetches the context in the requested language and an English key context in parallel,
         /// then copies facet keys from the English one. If their LastUpdated differ, it refetches,
-        /// at most twice over this instance's lifetime, because fetchCounter is never reset.
+        /// at most twice in one fetch, and returns the refetched context.
         /// </summary>
         public SearchContext Fetch(string language)
         {
@@ -50,10 +50,9 @@ namespace GallaTix.Extensions.Default
             if (searchContext.LastUpdated != keySearchContext.LastUpdated && fetchCounter < 2)
             {
                 fetchCounter++;
-                // The recursive result is discarded; the facet keys below are set on this call's
-                // own searchContext.
-                this.Fetch(language);
+                return this.Fetch(language);
             }
+            fetchCounter = 0;
             Domain.Facet.SetFacetKeys(searchContext.Facets, keySearchContext.Facets);
             return searchContext;
         }
@@ -111,6 +110,7 @@ namespace GallaTix.Extensions.Default
                 searchContextRequest);
 
             list.ToList().ForEach(x => x.WaitOne());
+            list.ForEach(x => x.Dispose());
         }
 
         private bool IsCompleted_t4 = false;

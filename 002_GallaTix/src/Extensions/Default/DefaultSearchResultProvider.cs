@@ -67,7 +67,7 @@ namespace GallaTix.Extensions.Default
         /// <summary>
         /// Builds the query and validates the request, then searches. If the context has expired or
         /// is older than the index, it refreshes the context under a static lock and runs the whole
-        /// fetch again. Any ArgumentException clears all cached contexts and yields a
+        /// fetch once again. Any ArgumentException clears all cached contexts and yields a
         /// NullSearchResponse instead of throwing.
         /// </summary>
         SearchResponse ISearchResultProvider.Fetch(string userQuery, SearchRequest searchRequest, CultureInfo cultureInfo)
@@ -87,9 +87,9 @@ namespace GallaTix.Extensions.Default
                 _facetConfiguration.SetFacetUiTypes(SearchContext);
                 var request = Translator.ToSearchRequest(query,searchRequest, SearchContext, cultureInfo, _facetConfiguration);
                 var response = WebService.Search(request);
-                // The retry repeats the full search against the refreshed context. If the index
-                // still looks newer, it recurses again with no limit.
-                if (SearchContext.Expired || SearchContext.LastUpdated < response.SearchResponse.indexLastModified.t)
+                // The retry repeats the full search once against the refreshed context. If the index
+                // still looks newer, the retry uses that context without refreshing again.
+                if (!_contextRefreshed && (SearchContext.Expired || SearchContext.LastUpdated < response.SearchResponse.indexLastModified.t))
                 {
                     // The static lock serialises refreshes across all instances, while the
                     // comparison above runs outside it.
@@ -106,7 +106,15 @@ namespace GallaTix.Extensions.Default
                         Logger.Debug("Finished SearchContextFactory.Set");
                     }
 
-                    return ((ISearchResultProvider)this).Fetch(userQuery, searchRequest, cultureInfo);
+                    _contextRefreshed = true;
+                    try
+                    {
+                        return ((ISearchResultProvider)this).Fetch(userQuery, searchRequest, cultureInfo);
+                    }
+                    finally
+                    {
+                        _contextRefreshed = false;
+                    }
                 }
 
                 Logger.Debug("Start ToSearchResponse");
@@ -140,6 +148,7 @@ namespace GallaTix.Extensions.Default
         /// Static, so one lock is shared by every provider instance.
         /// </summary>
         private static Object _lockobject = new Object();
+        private bool _contextRefreshed;
         private readonly IAuthorizeFilter _authorizeFilter;
         private readonly IClickRegistrator _clickRegistration;
         private readonly ISearchContextProvider _searchContextProvider;

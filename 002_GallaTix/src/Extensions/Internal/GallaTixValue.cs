@@ -13,10 +13,9 @@ namespace GallaTix.Extensions.Internal
 		}
 
 		/// <summary>
-		/// One static instance per generic type combination, shared by every GallaTixValue of
-		/// those types, so parameters build up across calls.
+		/// One override per GallaTixValue, so each registration carries only its own parameters.
 		/// </summary>
-		internal static GallaTixServiceOverride<TService, TImplemenation> instance = new GallaTixServiceOverride<TService, TImplemenation>();
+		internal GallaTixServiceOverride<TService, TImplemenation> instance = new GallaTixServiceOverride<TService, TImplemenation>();
 
 		public GallaTixServiceOverride<TService, TImplemenation> Value(TValue value)
 		{

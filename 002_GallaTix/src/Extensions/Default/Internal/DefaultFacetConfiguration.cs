@@ -119,9 +119,12 @@ namespace GallaTix.Extensions.Default.Internal
             }
             else
             {
-                if (InitializedHistory.ContainsKey(Config.Name))
+                SearchContext initialized;
+                lock (InitializedHistory)
+                    InitializedHistory.TryGetValue(Config.Name, out initialized);
+                if (initialized != null)
                 {
-                    searchContext = InitializedHistory[Config.Name];                    
+                    searchContext = initialized;
                 }
                 else
                 {
@@ -135,6 +138,7 @@ namespace GallaTix.Extensions.Default.Internal
 
             }
 
+            lock (InitializedHistory)
             if (!InitializedHistory.ContainsKey(Config.Name))
             {                
 

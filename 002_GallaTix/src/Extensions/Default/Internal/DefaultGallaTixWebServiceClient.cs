@@ -42,6 +42,17 @@ namespace GallaTix.Extensions.Default.Internal
         private bool _ignoreCertificateErrors = false;
 
         private readonly Stopwatch _stopwatch = new Stopwatch();
+
+        private IGallaTixWebService _channel;
+
+        /// <summary>
+        /// The client's channel, or the one SetupContext made in place of a closed or faulted one,
+        /// which cannot be opened again.
+        /// </summary>
+        private new IGallaTixWebService Channel
+        {
+            get { return _channel ?? base.Channel; }
+        }
         
         /// <summary>
         /// Constructor for the DefaultGallaTixWebServiceClient class
@@ -67,8 +78,9 @@ namespace GallaTix.Extensions.Default.Internal
             {
                 response = Channel.doNotify(request);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                Logger.Exception(e);
             }
             StopStopwatch("Notify");
             return response;
@@ -305,10 +317,14 @@ namespace GallaTix.Extensions.Default.Internal
             OperationContext.Current = OperationContext.Current ?? new OperationContext(InnerChannel);
             using (new OperationContextScope(OperationContext.Current))
             {
-                if (InnerChannel.State == CommunicationState.Closed || InnerChannel.State == CommunicationState.Faulted)
+                var channel = (IClientChannel)Channel;
+                if (channel.State == CommunicationState.Closed || channel.State == CommunicationState.Faulted)
                 {
-                    InnerChannel.Open(new TimeSpan(0, 0, 10));
-                    Logger.Warn(string.Format("the connection was unexpectedly closed. Tcp connection has been reopened.Connection state: {0}", InnerChannel.State));
+                    channel.Abort();
+                    _channel = ChannelFactory.CreateChannel();
+                    channel = (IClientChannel)_channel;
+                    channel.Open(new TimeSpan(0, 0, 10));
+                    Logger.Warn(string.Format("the connection was unexpectedly closed. Tcp connection has been reopened.Connection state: {0}", channel.State));
                 }
 
                 // ensure we have a callback
