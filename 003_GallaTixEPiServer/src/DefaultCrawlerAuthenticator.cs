@@ -47,7 +47,7 @@ namespace GallaTix.EPiServer
 
         public virtual bool HasAccess(CommandData parameters)
         {
-            return IsAllowedUserAgent(parameters.UserAgent) || IsAllowedAddress(parameters.UserHostAddress);
+            return IsAllowedUserAgent(parameters.UserAgent) && IsAllowedAddress(parameters.UserHostAddress);
         }
 
         protected bool IsAllowedAddress(string hostAddress)

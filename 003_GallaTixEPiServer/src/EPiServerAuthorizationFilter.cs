@@ -64,6 +64,8 @@ namespace GallaTix.EPiServer
                     }
                     catch (System.Exception ex)
                     {
+                        // A hit whose rights cannot be checked is not shown.
+                        hitsToRemove.Add(searchHit);
                         Logger.Exception(ex);
                     }
                 }

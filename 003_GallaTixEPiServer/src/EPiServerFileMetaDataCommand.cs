@@ -94,15 +94,15 @@ namespace GallaTix.EPiServer
         {
             var fileName = string.Empty;
 
-            if (context.Request.QueryString.AllKeys.ToList().ConvertAll(s => s.ToLower()).Contains("path"))
+            if (context.Request.QueryString.AllKeys.ToList().ConvertAll(s => s == null ? null : s.ToLower()).Contains("path"))
             {
                 fileName = GetRelativeUrlFromPath(context.Request.QueryString["path"]);                
             }
-            else if (context.Request.QueryString.AllKeys.ToList().ConvertAll(s => s.ToLower()).Contains("filename"))
+            else if (context.Request.QueryString.AllKeys.ToList().ConvertAll(s => s == null ? null : s.ToLower()).Contains("filename"))
             {
                 fileName = GetRelativeUrlFromPath(context.Request.QueryString["filename"]);
             }
-            else if (context.Request.QueryString.AllKeys.ToList().ConvertAll(s => s.ToLower()).Contains("url"))
+            else if (context.Request.QueryString.AllKeys.ToList().ConvertAll(s => s == null ? null : s.ToLower()).Contains("url"))
             {
                 fileName = GetRelativeUrl(context.Request.QueryString["url"]);
             }
@@ -111,8 +111,8 @@ namespace GallaTix.EPiServer
                 throw new HttpException((int)HttpStatusCode.BadRequest, string.Format("Query parameter '{0}' or '{1}' is missing", "path", "url"));
             }
 
-            // The chosen value is URL-decoded once after normalising.
-            return HttpUtility.UrlDecode(fileName);
+            // The query string has already decoded the chosen value.
+            return fileName;
         }
 
         private string GetRelativeUrlFromPath(string path)

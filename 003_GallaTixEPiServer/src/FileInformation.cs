@@ -15,6 +15,9 @@ namespace GallaTix.EPiServer
 
 		protected void Page_Load(object sender, EventArgs e)
 		{
+			// The relayed request comes from this server's own address, so the caller is checked here.
+			if (!Common.IoC.GetFirst<ICrawlerAuthenticator>().HasAccess(new UI.CommandData { UserAgent = Request.UserAgent, UserHostAddress = Request.UserHostAddress }))
+				throw new System.Web.HttpException(403, "Access denied by Crawler Authenticator.");
 			// Forward the request to the GallaTix meta data extraction module
 			// The request is sent to the local address and port this request arrived on,
 			// while the Host header keeps it routed to the same site

@@ -89,9 +89,9 @@ namespace GallaTix.EPiServer
             else
                 throw new HttpException(400, string.Format("Query parameter '{0}' or '{1}' is missing", UrlParameters.FileHandlerPath, UrlParameters.FileHandlerUrl));
 
-            // Decoding happens after the path or URL is normalised, so escaped characters reach
-            // the provider lookup unescaped.
-            return HttpUtility.UrlDecode(location);
+            // The query string has already decoded the value, so it reaches the provider lookup
+            // unescaped.
+            return location;
         }
 
         private string GetRelativeUrlFromPath(string path)

@@ -15,7 +15,7 @@ namespace GallaTix.EPiServer
             var plugIns = new PlugInDescriptor[0];
             try
             {
-                var epiServerAssembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(x => x.Location.EndsWith(@"\EPiServer.dll", StringComparison.InvariantCultureIgnoreCase));
+                var epiServerAssembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(x => !x.IsDynamic && x.Location.EndsWith(@"\EPiServer.dll", StringComparison.InvariantCultureIgnoreCase));
 
                 var isBelowEpi6Point1 = FileVersionInfo.GetVersionInfo(epiServerAssembly.Location).FileMajorPart < 6 ||
                                         (FileVersionInfo.GetVersionInfo(epiServerAssembly.Location).FileMajorPart == 6 && FileVersionInfo.GetVersionInfo(epiServerAssembly.Location).FileMinorPart < 1);
@@ -35,7 +35,7 @@ namespace GallaTix.EPiServer
         public string GetGallaTixResourcePath()
         {
 
-            var result = WebUtility.Context.Request.RawUrl;
+            var result = WebUtility.Context.Request.RawUrl.Split('?')[0];
             result=result.Substring(0, result.LastIndexOf("/") + 1);
             return result;
         }

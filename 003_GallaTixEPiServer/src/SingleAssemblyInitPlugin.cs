@@ -37,6 +37,8 @@ namespace GallaTix.EPiServer
                 var assembly = GetType().Assembly;
 
                 var actualResourceKey = assembly.GetManifestResourceNames().FirstOrDefault(n => n.EndsWith(resource));
+                if (actualResourceKey == null)
+                    throw new HttpException(404, "File not found.");
                 return assembly.GetManifestResourceStream(actualResourceKey);
             }
         }

@@ -72,13 +72,13 @@ namespace GallaTix.EPiServer.Tests
         }
 
         [Fact]
-        public void FileMetaDataAnswersTheCrawlerAndRefusesAnotherCaller()
+        public void FileMetaDataAnswersTheCrawlerAndRefusesOtherCallers()
         {
             const string path = "filemetadata.gallatix", query = "path=/Documents/price-list.txt";
 
-            var crawler = _site.Get(path, query, "GallaTixCrawler/1.0", "192.0.2.7");
+            var crawler = _site.Get(path, query, "GallaTixCrawler/1.0", "127.0.0.1");
             var local = _site.Get(path, query, "Mozilla/5.0", "127.0.0.1");
-            var other = _site.Get(path, query, "Mozilla/5.0", "192.0.2.7");
+            var unlisted = _site.Get(path, query, "GallaTixCrawler/1.0", "192.0.2.7");
 
             Assert.Equal(200, crawler.Status);
             Assert.Contains(Meta("Title", "Price list"), crawler.Text);
@@ -86,9 +86,12 @@ namespace GallaTix.EPiServer.Tests
             Assert.Contains(Meta("Revised", Date(2013, 3, 2, 12)), crawler.Text);
             Assert.Contains(Meta("Published", Date(2013, 3, 1, 12)), crawler.Text);
             Assert.Contains(Meta("ACL", "'everyone'"), crawler.Text);
-            Assert.Equal(crawler.Text, local.Text);
-            Assert.NotEqual(200, other.Status);
-            Assert.DoesNotContain("EPI.", other.Text);
+            // The crawler's user agent counts only from a listed address.
+            foreach (var other in new[] { local, unlisted })
+            {
+                Assert.NotEqual(200, other.Status);
+                Assert.DoesNotContain("EPI.", other.Text);
+            }
         }
 
         [Fact]
@@ -105,6 +108,25 @@ namespace GallaTix.EPiServer.Tests
 
                 Assert.DoesNotContain(url, _site.Get("Default.aspx", "query=internal").Text);
                 Assert.Contains(url + "home/administration-notes/", _site.Get("Default.aspx", "query=internal&login=admin:secret").Text);
+            }
+            finally
+            {
+                listener.Close();
+            }
+        }
+
+        [Fact]
+        public void HitOfADeletedPageIsRemoved()
+        {
+            // The index still holds a page that was deleted (id 99), at a URL that now leads to
+            // another page: its rights cannot be checked.
+            string url;
+            var listener = Serve("<html><head><title>Old warranty</title><meta content=\"99\" name=\"EPI.ID\" /></head><body>Lapsed quibbleguard warranty.</body></html>", out url);
+            try
+            {
+                Assert.True(_site.Run(u => IoC.GetFirst<INotificationProvider>().Notify(new Uri(u)), url + "home/warranty/"));
+
+                Assert.DoesNotContain(url, _site.Get("Default.aspx", "query=quibbleguard").Text);
             }
             finally
             {

@@ -55,7 +55,8 @@ namespace GallaTix.EPiServer.Shell
             if(!string.IsNullOrEmpty(XmlControl.DocumentContent))
             {
                 XslCompiledTransform xslt = new XslCompiledTransform();
-                xslt.Load(new XmlTextReader(ResourceUtility.GetResourceStream(typeof(InitializationModule).Assembly, "GallaTix.EPiServer.Shell.Logs.xslt")));
+                using (var xsltReader = new XmlTextReader(ResourceUtility.GetResourceStream(typeof(InitializationModule).Assembly, "GallaTix.EPiServer.Shell.Logs.xslt")))
+                    xslt.Load(xsltReader);
 
                 StringBuilder builder = new StringBuilder();
                 XmlTextWriter writer = new XmlTextWriter(new StringWriter(builder));

@@ -23,7 +23,7 @@ namespace GallaTix.EPiServer.Shell
         /// </summary>
         public string GetGallaTixResourcePath()
         {
-            string url = WebUtility.Context.Request.RawUrl;
+            string url = WebUtility.Context.Request.RawUrl.Split('?')[0];
             url = url.Substring(0, url.LastIndexOf("/") + 1);
             return url;
         }
