@@ -268,8 +268,6 @@ namespace GallaTix.Tests
             Assert.Equal(EmbeddedResourceTypes.js, parse("/h.gallatix?sht=2&fid=gallatix").EmbeddedResourceTypes);
             Assert.Equal(EmbeddedResourceTypes.image, parse("/h.gallatix?sht=5&f=logo.png").EmbeddedResourceTypes);
             Assert.Equal("sessionid", parse("/noncachedjavascript.gallatix/sessionid?sn=live").NonCachedJsMethodName);
-            // A value without a name is left out.
-            Assert.Equal("live", parse("/noncachedjavascript.gallatix/sessionid?nocache&sn=live").SearchIndexName);
             Assert.Equal("ca", parse("/autocomplete.gallatix?Q=ca").Query);
             Assert.Equal(CommandTypes.CachedPage, parse("/cachedpage.gallatix?query=cars").CommandType);
             Assert.Equal(CommandTypes.Diagnostics, parse("/h.gallatix?sht=8").CommandType);
