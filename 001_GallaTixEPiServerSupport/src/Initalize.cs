@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using GallaTix.EPiServer.Support;
 using GallaTix.Extensions;
 using GallaTix.Extensions.Internal;
 
@@ -17,13 +16,13 @@ namespace GallaTix.EPiServer.Support {
         public GallaTixServiceOverride[] GetServices()
         {
             // Each entry here becomes one service override; callers receive the list as an array.
-            var s = new List<GallaTixServiceOverride>();
+            var services = new List<GallaTixServiceOverride>();
 
             // Registers this version 5 helper as the implementation of IEPiServerVersionHelper,
             // overriding through IGallaTixOverridable.
-            s.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IEPiServerVersionHelper>().ImplementedBy<EPiServerVersion5Helper>());
+            services.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IEPiServerVersionHelper>().ImplementedBy<EPiServerVersion5Helper>());
 
-            return s.ToArray();
+            return services.ToArray();
         }
     }
 }
