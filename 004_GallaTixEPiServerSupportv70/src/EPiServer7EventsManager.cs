@@ -93,9 +93,9 @@ namespace GallaTix.EPiServer.Support.v7_0
             RestorePrincipal(principal);
         }
 
-        private void RestorePrincipal(IPrincipal principalInfo)
+        private void RestorePrincipal(IPrincipal principal)
         {
-            PrincipalInfo.CurrentPrincipal = principalInfo;
+            PrincipalInfo.CurrentPrincipal = principal;
         }
 
         private IPrincipal PreservePrincipal()
