@@ -77,7 +77,7 @@ namespace GallaTix.EPiServer
             {
                 var movePage = DataFactory.Instance.GetPage(e.PageLink);
 
-                if (movePage != null && movePage != null && movePage.IsDeleted == false)
+                if (movePage != null && movePage.IsDeleted == false)
                 {
                     Notify(movePage);
                 }

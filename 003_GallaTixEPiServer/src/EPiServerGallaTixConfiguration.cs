@@ -44,45 +44,45 @@ namespace GallaTix.EPiServer
         {
             var defaultServiceOverrides = base.SetupDefaultServices();
 
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<ILoggedInUser>().ImplementedBy<EPiServerLoggedInUser>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IUserSession>().ImplementedBy<AspNetUserSession>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<ILocalizerLoader>().ImplementedBy<WebApplicationLocalizerLoader>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<ILocalizable>().ImplementedBy<DefaultLocalizer>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<ILoggedInUser>().ImplementedBy<EPiServerLoggedInUser>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IUserSession>().ImplementedBy<AspNetUserSession>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<ILocalizerLoader>().ImplementedBy<WebApplicationLocalizerLoader>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<ILocalizable>().ImplementedBy<DefaultLocalizer>());
 
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IGallaTixWebService>().ImplementedBy<DefaultGallaTixWebServiceClient>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IGallaTixValidator>().ImplementedBy<DefaultGallaTixValidator>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IGallaTixTranslator>().ImplementedBy<DefaultGallaTixTranslator>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IGallaTixWebService>().ImplementedBy<DefaultGallaTixWebServiceClient>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IGallaTixValidator>().ImplementedBy<DefaultGallaTixValidator>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IGallaTixTranslator>().ImplementedBy<DefaultGallaTixTranslator>());
 
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<INotificationProvider>().ImplementedBy<NotificationProvider>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<INotificationProvider>().ImplementedBy<NotificationProvider>());
 
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IAutoCompleteProvider>().ImplementedBy<AutoCompleteProvider>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IAuthorizeFilter>().ImplementedBy<EPiServerAuthorizationFilter>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IClickRegistrationProvider>().ImplementedBy<DefaultClickRegistrationProvider>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IAutoCompleteProvider>().ImplementedBy<AutoCompleteProvider>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IAuthorizeFilter>().ImplementedBy<EPiServerAuthorizationFilter>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IClickRegistrationProvider>().ImplementedBy<DefaultClickRegistrationProvider>());
 
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<SearchContextConfiguration>().ImplementedBy<SearchContextConfiguration>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<ISearchContextProvider>().ImplementedBy<DefaultSearchContextProvider>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<ISearchResultProvider>().ImplementedBy<DefaultSearchResultProvider>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IPageCacheProvider>().ImplementedBy<PageCacheProvider>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IStatsUrlProvider>().ImplementedBy<DefaultStatsProvider>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<SearchContextConfiguration>().ImplementedBy<SearchContextConfiguration>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<ISearchContextProvider>().ImplementedBy<DefaultSearchContextProvider>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<ISearchResultProvider>().ImplementedBy<DefaultSearchResultProvider>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IPageCacheProvider>().ImplementedBy<PageCacheProvider>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IStatsUrlProvider>().ImplementedBy<DefaultStatsProvider>());
 
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IClickRegistrator>().ImplementedBy<ClickRegistration>());
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IMetaTagHandler>().ImplementedBy<PageMetaDataHandler>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IClickRegistrator>().ImplementedBy<ClickRegistration>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IMetaTagHandler>().ImplementedBy<PageMetaDataHandler>());
 
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IFacetConfiguration>().ImplementedBy<DefaultFacetConfiguration>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IFacetConfiguration>().ImplementedBy<DefaultFacetConfiguration>());
 
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<ICrawlerAuthenticator>().ImplementedBy<DefaultCrawlerAuthenticator>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<ICrawlerAuthenticator>().ImplementedBy<DefaultCrawlerAuthenticator>());
 
             // add handlers for meta data extraction
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<EPiServerFileMetaDataCommand>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<EPiServerFileMetaDataCommand>());
 
             // notifications
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<EPiServerNotificationSelector>().ImplementedBy<EPiServerNotificationSelector>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<EPiServerNotificationSelector>().ImplementedBy<EPiServerNotificationSelector>());
             // The job and the events manager both resolve every EPiServerNotificationManager from
             // IoC, so this registration is what they reach.
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<EPiServerNotificationManager>().ImplementedBy<EPiServerNotificationManager>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<EPiServerNotificationManager>().ImplementedBy<EPiServerNotificationManager>());
 
             // event hooking
-            defaultServiceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<EPiServerEventsManager>().ImplementedBy<EPiServerEventsManager>());
+            defaultServiceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<EPiServerEventsManager>().ImplementedBy<EPiServerEventsManager>());
 
             // Each entry is cast to the IGallaTixOverridable form; any other override type makes
             // this cast throw.
@@ -90,7 +90,7 @@ namespace GallaTix.EPiServer
             {
                 // Diagnostics default to the Administrators role unless an override already
                 // supplies DiagnosticsPermissions.
-                serviceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<DiagnosticsPermissions>()
+                serviceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<DiagnosticsPermissions>()
                     .ImplementedBy<DiagnosticsPermissions>()
                     .WithParameter(x => x.EnableForRoles)
                         .Value("Administrators"));
@@ -100,7 +100,7 @@ namespace GallaTix.EPiServer
             {
                 // Version information defaults to the CMS flavour unless an override already
                 // supplies one.
-                serviceOverrides.Add((GallaTixServiceOverride)GallaTixServiceOverride<IGallaTixOverridable>.For<VersionInformation>().ImplementedBy<EPiServerVersion>());
+                serviceOverrides.Add(GallaTixServiceOverride<IGallaTixOverridable>.For<VersionInformation>().ImplementedBy<EPiServerVersion>());
             }
 
             return GallaTixConfiguration.OverrideDefaultServices(defaultServiceOverrides, serviceOverrides.ToArray());

@@ -76,7 +76,7 @@ namespace GallaTix.EPiServer
                 return;
             }
             
-            var hosts = new List<Uri>();
+            var pageUrls = new List<Uri>();
 
             items.ForEach(p =>
             {
@@ -95,13 +95,13 @@ namespace GallaTix.EPiServer
                     
                     // Each page URL is made friendly, then gets a trailing slash when the rewrite
                     // provider uses no extension.
-                    hosts.Add(new Uri(AddTrailingSlash(GetFriendlyURL(baseUri.AbsoluteUri, p.PageLink))));
+                    pageUrls.Add(new Uri(AddTrailingSlash(GetFriendlyURL(baseUri.AbsoluteUri, p.PageLink))));
                 }
             });
 
-            if (hosts.Count > 0)
+            if (pageUrls.Count > 0)
             {
-                _notificationProvider.Notify(hosts.ToArray());
+                _notificationProvider.Notify(pageUrls.ToArray());
             }
         }
 

@@ -74,14 +74,14 @@ namespace GallaTix.EPiServer
                 manifest.Read(assemblyBytes, 0, assemblyBytes.Length);
             }
 
-            var option = Assembly.Load(assemblyBytes);
+            var assembly = Assembly.Load(assemblyBytes);
 
-            if (null == option)
+            if (null == assembly)
             {
                 throw new ArgumentException("Unable to load assembly: " + name);
             }
 
-            return option;
+            return assembly;
         }
     }
 }

@@ -93,8 +93,8 @@ namespace GallaTix.EPiServer
             {
                 try
                 {
-                    Uri _uri = new Uri(fullUrl);
-                    return string.Format("~{0}", _uri.AbsolutePath);
+                    Uri uri = new Uri(fullUrl);
+                    return string.Format("~{0}", uri.AbsolutePath);
                 }
                 catch (Exception e)
                 {
