@@ -93,7 +93,7 @@ public class DefaultLocalizer : ILocalizable, IGallaTixOverridable
     {
         Dictionary<string, string> lexicons = new Dictionary<string, string>();            
         var assembly = Assembly.GetAssembly(typeof(UIAssembly));
-        List<string> lexiconFiles = Enumerable.ToList(Enumerable.Where(assembly.GetManifestResourceNames().ToList(), f => f.EndsWith("lang.xml")));
+        List<string> lexiconFiles = assembly.GetManifestResourceNames().Where(f => f.EndsWith("lang.xml")).ToList();
         // The language code is taken from fixed characters 30 and 31 of the resource name, so the
         // resource naming must keep that layout; duplicate codes throw.
         lexiconFiles.ForEach(f => { using (var reader = new StreamReader(assembly.GetManifestResourceStream(f))) lexicons.Add(f.Substring(30, 2), reader.ReadToEnd()); });

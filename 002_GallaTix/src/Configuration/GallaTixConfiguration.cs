@@ -108,26 +108,26 @@ namespace GallaTix.Configuration
 			// MergeNonGlobalServices keeps all of them.
 			return new List<GallaTixServiceOverride>
 				{
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<GlobalServicesRegistrar>().ImplementedBy<GlobalServicesRegistrar>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<SearchContexts>().ImplementedBy<SearchContexts>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<IConfigurationDiagnostic>().ImplementedBy<ConfigurationDiagnostic>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<BootstrapperRegistrar>().ImplementedBy<BootstrapperRegistrar>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<VersionInformation>().ImplementedBy<NoPluginVersion>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<DiagnosticsPermissions>().ImplementedBy<DiagnosticsPermissions>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<IGallaTixLogger>().ImplementedBy<GallaTixLog4NetLogger>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<SearchIndexFactoryImplementation>().ImplementedBy<SearchIndexFactoryImplementation>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<IPopularQueriesProvider>().ImplementedBy<Extensions.Default.DefaultPopularQueriesProvider>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<IPopularQueriesCache>().ImplementedBy<DefaultPopularQueriesCache>(), 
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<IExpiration>().ImplementedBy < Extensions.Default.Public.DefaultDailyBasedExpiration>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<HtmlHelperFactoryImplementation>().ImplementedBy<HtmlHelperFactoryImplementation>(), 
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<GallaTix.UnitTests.ILoggingInformationCache>().ImplementedBy<GallaTix.UnitTests.LoggingInformationCache>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<EmbeddedResourceCommand>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<CachedPageCommand>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<DiagnosticsPageCommand>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<NonCachedJavascriptCommand>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<ClickTrackingCommand>(),
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<QueryCompletionCommand>(), 
-					(GallaTixServiceOverride) GallaTixServiceOverride<IGallaTixOverridable>.For<HttpHandlerCommandFactory>().ImplementedBy<HttpHandlerCommandFactory>()
+					GallaTixServiceOverride<IGallaTixOverridable>.For<GlobalServicesRegistrar>().ImplementedBy<GlobalServicesRegistrar>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<SearchContexts>().ImplementedBy<SearchContexts>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<IConfigurationDiagnostic>().ImplementedBy<ConfigurationDiagnostic>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<BootstrapperRegistrar>().ImplementedBy<BootstrapperRegistrar>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<VersionInformation>().ImplementedBy<NoPluginVersion>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<DiagnosticsPermissions>().ImplementedBy<DiagnosticsPermissions>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<IGallaTixLogger>().ImplementedBy<GallaTixLog4NetLogger>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<SearchIndexFactoryImplementation>().ImplementedBy<SearchIndexFactoryImplementation>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<IPopularQueriesProvider>().ImplementedBy<Extensions.Default.DefaultPopularQueriesProvider>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<IPopularQueriesCache>().ImplementedBy<DefaultPopularQueriesCache>(), 
+					GallaTixServiceOverride<IGallaTixOverridable>.For<IExpiration>().ImplementedBy < Extensions.Default.Public.DefaultDailyBasedExpiration>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<HtmlHelperFactoryImplementation>().ImplementedBy<HtmlHelperFactoryImplementation>(), 
+					GallaTixServiceOverride<IGallaTixOverridable>.For<GallaTix.UnitTests.ILoggingInformationCache>().ImplementedBy<GallaTix.UnitTests.LoggingInformationCache>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<EmbeddedResourceCommand>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<CachedPageCommand>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<DiagnosticsPageCommand>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<NonCachedJavascriptCommand>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<ClickTrackingCommand>(),
+					GallaTixServiceOverride<IGallaTixOverridable>.For<IHttpHandlerCommand>().ImplementedBy<QueryCompletionCommand>(), 
+					GallaTixServiceOverride<IGallaTixOverridable>.For<HttpHandlerCommandFactory>().ImplementedBy<HttpHandlerCommandFactory>()
 				};
 		}
 

@@ -84,14 +84,14 @@ namespace GallaTix.UI
             string query = request["query"];
             string sourceLink = request["hu"];
             int ordinalNumberInResult = ParameterConv.GetInt(request["ohn"]);
-            int responseYAId = Convert.ToInt32(request["rid"]);
+            int responseId = Convert.ToInt32(request["rid"]);
 
             Domain.CachedPage cachedPage =
                 Factories.SearchIndexFactory.GetSearchIndex(SearchIndexName)
                     .GetCachedPage(sourceLink,
                                    ordinalNumberInResult,
                                    query,
-                                   responseYAId,
+                                   responseId,
                                    "fromCachedPage");
             return RenderCachedPage(cachedPage);
         }
@@ -322,7 +322,7 @@ namespace GallaTix.UI
         private Common.TagBuilder RenderTableHeader(Array headers)
         {
             Common.TagBuilder table = new Common.TagBuilder("table");
-            Common.TagBuilder versionTableHeader = new Common.TagBuilder("thead");
+            Common.TagBuilder tableHead = new Common.TagBuilder("thead");
             Common.TagBuilder tableHeaderRow = new Common.TagBuilder("tr");
             foreach (string s in headers)
             {
@@ -330,8 +330,8 @@ namespace GallaTix.UI
                 tableHeader.InnerHtml += s;
                 tableHeaderRow.InnerHtml += tableHeader;
             }
-            versionTableHeader.InnerHtml += tableHeaderRow;
-            table.InnerHtml += versionTableHeader;
+            tableHead.InnerHtml += tableHeaderRow;
+            table.InnerHtml += tableHead;
             table.MergeAttribute("class", "epi-default epistandardtable");
             return table;
         }
@@ -348,8 +348,8 @@ namespace GallaTix.UI
             // Add each search index parameter to the table.
             foreach (string param in searchIndexParams.Keys)
             {
-                string versionTableRows = RenderSearchIndexParamRow(param, searchIndexParams[param]);
-                table.InnerHtml += versionTableRows;
+                string parameterRow = RenderSearchIndexParamRow(param, searchIndexParams[param]);
+                table.InnerHtml += parameterRow;
             }
             
             // Add table to div.
@@ -370,9 +370,8 @@ namespace GallaTix.UI
 
             Common.TagBuilder diagnosticsCell = new Common.TagBuilder("td");
             diagnosticsCell.InnerHtml = gallatixDiagnostics;
-            Common.TagBuilder cell = diagnosticsCell;
-            cell.MergeAttribute("colspan", "2");
-            row.InnerHtml += cell;
+            diagnosticsCell.MergeAttribute("colspan", "2");
+            row.InnerHtml += diagnosticsCell;
 
             return row.ToString();
         }
@@ -572,7 +571,7 @@ namespace GallaTix.UI
 
             Common.TagBuilder section = GetTagByName("section");
             section.AddCssClass("ess-filtering");
-            Common.TagBuilder headline = GetHeadingByLevel(2);
+            Common.TagBuilder headline = GetHeadingByLevel(HtmlHelper.HeaderLevel2);
             headline.SetInnerText("Filter search");
             section.InnerHtml += headline.ToString();
 
@@ -646,7 +645,7 @@ namespace GallaTix.UI
             Common.TagBuilder container = GetTagByName("aside");
             container.AddCssClass("ess-facets");
 
-            Common.TagBuilder headline = GetHeadingByLevel(2);
+            Common.TagBuilder headline = GetHeadingByLevel(HtmlHelper.HeaderLevel2);
             headline.AddCssClass("ess-facetsListHeader");
             headline.SetInnerText("Facetter");
             container.InnerHtml += headline.ToString();
@@ -1188,21 +1187,21 @@ namespace GallaTix.UI
         {
             if (!JsIsRendered)
             {
-                string si = UserSession.SessionId;
+                string sessionId = UserSession.SessionId;
 
                 if (Common.WebUtility.Context.Request.UrlReferrer != null)
                 {
-                    UrlBuilder heu = new UrlBuilder(Common.WebUtility.Context.Request.UrlReferrer.ToString());
+                    UrlBuilder referrerUrl = new UrlBuilder(Common.WebUtility.Context.Request.UrlReferrer.ToString());
 
-                    string hsi = heu.GetParam("si");
+                    string referrerSessionId = referrerUrl.GetParam("si");
 
-                    si = !string.IsNullOrEmpty(hsi) ? hsi : si;
+                    sessionId = !string.IsNullOrEmpty(referrerSessionId) ? referrerSessionId : sessionId;
                 }
 
                 StringBuilder script = new StringBuilder();
                 script.Append("var gallaTix = {");
                 script.Append(string.Format("searchIndexName: '{0}',", searchIndexName));
-                script.Append(string.Format("sessionId: '{0}',", HttpUtility.JavaScriptStringEncode(si)));
+                script.Append(string.Format("sessionId: '{0}',", HttpUtility.JavaScriptStringEncode(sessionId)));
                 script.Append(string.Format("rootPath:'{0}',", GetApplicationPathWithTrailingSlash()));
                 script.Append(string.Format("sl:'{0}',", Translator.CultureInfo));
                 script.Append(string.Format("autoCompleteSearchBoxJSSelector:'{0}',", HttpUtility.JavaScriptStringEncode(autoCompleteSearchBoxJSSelector)));
@@ -1244,8 +1243,7 @@ namespace GallaTix.UI
             get
             {
                 object sessionObject = Common.WebUtility.Context.Items["jsIsRendered"];
-                bool jsIsRendered = sessionObject != null && (bool)sessionObject;
-                return jsIsRendered;
+                return sessionObject != null && (bool)sessionObject;
             }
             set { Common.WebUtility.Context.Items["jsIsRendered"] = value; }
         }
@@ -1436,7 +1434,7 @@ namespace GallaTix.UI
             hitUrl.MergeAttribute("name", "ess-hitNumber-" + hit.OrdinalNumberInResult);
             hitUrl.MergeAttribute("href", BuildRecommendationUrl(hit));
             hitUrl.MergeAttribute("title", hit.TitleNoFormatting);
-            Common.TagBuilder hitTitle = GetHeadingByLevel(2);
+            Common.TagBuilder hitTitle = GetHeadingByLevel(HtmlHelper.HeaderLevel2);
             hitTitle.AddCssClass("ess-hitTitleHeader");
             hitTitle.InnerHtml = hit.Title;
             Common.TagBuilder hitSnippet = new Common.TagBuilder("p");
@@ -2030,7 +2028,7 @@ namespace GallaTix.UI
             hitUrl.MergeAttribute("name", "ess-hitNumber-" + hit.OrdinalNumberInResult);
             hitUrl.MergeAttribute("href", GetUrl(hit));
             hitUrl.MergeAttribute("title", hit.TitleNoFormatting);
-            Common.TagBuilder hitTitle = GetHeadingByLevel(2);
+            Common.TagBuilder hitTitle = GetHeadingByLevel(HtmlHelper.HeaderLevel2);
             hitTitle.AddCssClass("ess-hitTitleHeader");
             hitTitle.InnerHtml = hit.Title;
             Common.TagBuilder hitSnippet = new Common.TagBuilder("p");
@@ -2245,11 +2243,11 @@ namespace GallaTix.UI
 
         public virtual string GenerateHiddenSessionId()
         {
-            Extensions.IUserSession userSesion = Common.IoC.SearchIndexContainer(SearchIndexName).Resolve<Extensions.IUserSession>();
+            Extensions.IUserSession userSession = Common.IoC.SearchIndexContainer(SearchIndexName).Resolve<Extensions.IUserSession>();
 
-            string si = userSesion.SessionId;
+            string sessionId = userSession.SessionId;
 
-            if (!userSesion.ShowSessionIdInUrl)
+            if (!userSession.ShowSessionIdInUrl)
             {
                 return string.Empty;
             }
@@ -2257,8 +2255,8 @@ namespace GallaTix.UI
             sessionField.MergeAttribute("type", "hidden");
             sessionField.MergeAttribute("name", "si");
             sessionField.MergeAttribute("id", "si");
-            sessionField.MergeAttribute("value", si);
-            return sessionField.ToString(Common.TagRenderMode.SelfClosing) + renderScript(si);
+            sessionField.MergeAttribute("value", sessionId);
+            return sessionField.ToString(Common.TagRenderMode.SelfClosing) + renderScript(sessionId);
         }
 
         private string renderScript(string sessionID)
@@ -2348,7 +2346,7 @@ namespace GallaTix.UI
             container.AddCssClass("ess-spellingSuggestion");
             container.AddCssClass("ess-box");
 
-            Common.TagBuilder header = GetHeadingByLevel(2);
+            Common.TagBuilder header = GetHeadingByLevel(HtmlHelper.HeaderLevel2);
             header.SetInnerText(Translator.Get("/gallatix/search/spellheader"));
             container.InnerHtml += header.ToString();
 
@@ -2400,7 +2398,7 @@ namespace GallaTix.UI
             else
                 image.AddCssClass("ess-imageHit");
 
-            image.MergeAttribute("src", cachedImageUrl.ToString());
+            image.MergeAttribute("src", cachedImageUrl);
 
             return image.ToString();
         }

@@ -64,7 +64,7 @@ namespace GallaTix.Extensions.Default
                         url = clickRegistrationRequest.Url,
                         mode = (int)clickRegistrationRequest.Mode,
                         userIdentifier = clickRegistrationRequest.Session,
-                        version = 8,
+                        version = Constants.VERSION,
                         responseId = clickRegistrationRequest.ResponseId
                     });
         }
@@ -85,7 +85,7 @@ namespace GallaTix.Extensions.Default
                 getLanguages = searchContextConfiguration.FetchLanguageFacets,
                 getDoctypes = searchContextConfiguration.FetchDocumentTypeFacets,
                 ilang = language,
-                version = 8,
+                version = Constants.VERSION,
             };
 
             return request;
@@ -180,7 +180,7 @@ namespace GallaTix.Extensions.Default
                                   ilang = cultureInfo.TwoLetterISOLanguageName,
                                   spellSuggestion = searchRequest.QueryIsSpellingSuggestion,
                                   stemming = new FilterBool { v = searchRequest.EnableStemming ?? false },
-                                  version = 8,
+                                  version = Constants.VERSION,
                                   userTokens = searchRequest.UserTokens,
                                   userIdentifier = Session.SessionId,
                                   parameters = searchRequest.SearchParameters.Concat(facetConfig.SearchParameters).ToArray(),
@@ -225,7 +225,7 @@ namespace GallaTix.Extensions.Default
             return new doQueryCompletionRequest(
                 new QueryCompletionRequest
                     {
-                        version = 8,
+                        version = Constants.VERSION,
                         parameters = new[]
                                          {
                                              new SearchParameter { key = "ilang", value = uiLanguage }, 
@@ -274,7 +274,7 @@ namespace GallaTix.Extensions.Default
                        {
                            parameters = cachedPageRequest.SearchParameters.ToArray(),
                            query = cachedPageRequest.UserQuery,
-                           version = 8,
+                           version = Constants.VERSION,
                            ilang = cachedPageRequest.UiLanguage,
                            url = cachedPageRequest.Url,
                            userTokens = cachedPageRequest.UserToken,
@@ -294,7 +294,7 @@ namespace GallaTix.Extensions.Default
             return new getStatsAccessRequest1(
                 new getStatsAccessRequest
                     {
-                        version = 8,
+                        version = Constants.VERSION,
                         ilang = language
                     });
         }
@@ -345,7 +345,7 @@ namespace GallaTix.Extensions.Default
                 new NotifyRequest
                 {
                     urls = urls.ToList().ConvertAll(UrlBuilder.GetWellFormedUrl).ToArray(),
-                    version = 8
+                    version = Constants.VERSION
                 });
             return request;
         }
@@ -401,12 +401,12 @@ namespace GallaTix.Extensions.Default
         /// <returns>Object holding obtained information</returns>
         public PopularQueriesResult ToPopularQueriesResponse(doStatisticsResponse webServiceResponse, PopularQueriesRequest popularQueriesRequest)
         {
-            var obj = new PopularQueriesResult();
+            var result = new PopularQueriesResult();
             
            // A null or empty payload gives an empty list rather than null.
            if (string.IsNullOrEmpty(webServiceResponse.response.jsonResponse))
            {
-               obj.Results = new List<string>();
+               result.Results = new List<string>();
            }
            else
 		   {
@@ -414,10 +414,10 @@ namespace GallaTix.Extensions.Default
                 // stripped, then the rest is split on commas with empty entries dropped, so
                 // ["a","b"] becomes a and b.
                 var rawResult = RemoveBracketsAndQuotes(webServiceResponse.response.jsonResponse);
-                obj.Results = rawResult.Split(new[]{","}, StringSplitOptions.RemoveEmptyEntries).ToList();
+                result.Results = rawResult.Split(new[]{","}, StringSplitOptions.RemoveEmptyEntries).ToList();
 	       }
             
-            return obj;
+            return result;
         }
 
         /// <summary>

@@ -246,7 +246,7 @@ namespace GallaTix.Extensions.Default.Internal
                 searchContext.Facets.FirstOrDefault(
                     f =>
                     f.Values.Count() > 0 &&
-                    f.Values.ToList().Exists(fv => fv.InternalID == 126));
+                    f.Values.ToList().Exists(fv => fv.InternalID == (int)UI.HtmlHelper.LegacyFacetValueIds.EntireWebSite));
         }
 
         public CountingAlgorithmTypes CountingAlgorithm { get; private set; }
