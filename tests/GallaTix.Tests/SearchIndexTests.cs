@@ -221,9 +221,9 @@ namespace GallaTix.Tests
     {
         private readonly ISearchContextProvider _provider;
 
-        public StaleContextProvider(IGallaTixTranslator translator, IGallaTixWebService webService, IGallaTixWebService webService1, SearchContextConfiguration configuration)
+        public StaleContextProvider(IGallaTixTranslator translator, IGallaTixWebService webService, IGallaTixWebService keyWebService, SearchContextConfiguration configuration)
         {
-            _provider = new Extensions.Default.DefaultSearchContextProvider(translator, webService, webService1, configuration);
+            _provider = new Extensions.Default.DefaultSearchContextProvider(translator, webService, keyWebService, configuration);
         }
 
         public SearchContext Fetch(string uiLanguage)

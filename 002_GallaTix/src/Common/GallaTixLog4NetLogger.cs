@@ -1,6 +1,5 @@
 using System;
 using Castle.Core.Logging;
-using GallaTix.Common;
 using GallaTix.Configuration;
 using GallaTix.Extensions;
 using GallaTix.UnitTests;

@@ -36,8 +36,8 @@ namespace GallaTix.Common
         internal static DateTime GetTimeZoneAdjustedDate()
         {
             var timeZoneId = "W. Europe Standard Time";
-            var epiT = Now;
-            var cetTime = TimeZoneInfo.ConvertTime(epiT, TimeZoneInterval, TimeZoneInfo.FindSystemTimeZoneById(timeZoneId));
+            var now = Now;
+            var cetTime = TimeZoneInfo.ConvertTime(now, TimeZoneInterval, TimeZoneInfo.FindSystemTimeZoneById(timeZoneId));
             return cetTime;
         }
     }

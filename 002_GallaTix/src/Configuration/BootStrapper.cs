@@ -177,12 +177,12 @@ namespace GallaTix.Configuration
         /// </summary>
         internal static void OverrideGlobalServicesFromConfig(ref IEnumerable<GallaTixServiceOverride> serviceOverrides)
         {
-            foreach (ComponentConfigurationElement c in GlobalConfigurationSection.Components)
+            foreach (ComponentConfigurationElement componentElement in GlobalConfigurationSection.Components)
             {
-                var d = serviceOverrides.FirstOrDefault(s => s.Service == c.Service);
-                if (d != null)
+                var matchingOverride = serviceOverrides.FirstOrDefault(s => s.Service == componentElement.Service);
+                if (matchingOverride != null)
                 {
-                    serviceOverrides = GlobalServicesRegistrar.ReplaceService(serviceOverrides.ToList(), c, d);
+                    serviceOverrides = GlobalServicesRegistrar.ReplaceService(serviceOverrides.ToList(), componentElement, matchingOverride);
                 }
             }
 
@@ -231,8 +231,7 @@ namespace GallaTix.Configuration
         /// </summary>
         internal static GallaTixConfigurationSection GetConfigGallaTixConfigurationSection(string path)
         {
-            GallaTixConfigurationSection configSection = string.IsNullOrEmpty(path) ? GallaTixConfigurationSection.Get() : GallaTixConfigurationSection.Get(path);
-            return configSection;
+            return string.IsNullOrEmpty(path) ? GallaTixConfigurationSection.Get() : GallaTixConfigurationSection.Get(path);
         }
 
         private static GallaTixConfigurationSection _globalConfiguration;

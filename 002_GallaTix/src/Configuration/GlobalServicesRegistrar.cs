@@ -35,9 +35,9 @@ namespace GallaTix.Configuration
         /// Changes and returns the same list; the replacement is added at the end, so the order of
         /// entries changes.
         /// </summary>
-        internal static List<GallaTixServiceOverride> ReplaceService(List<GallaTixServiceOverride> defaultServices, ComponentConfigurationElement componentConfigurationElement, GallaTixServiceOverride d)
+        internal static List<GallaTixServiceOverride> ReplaceService(List<GallaTixServiceOverride> defaultServices, ComponentConfigurationElement componentConfigurationElement, GallaTixServiceOverride replacedService)
         {
-            defaultServices.Remove(d);
+            defaultServices.Remove(replacedService);
             defaultServices.Add(componentConfigurationElement.ToGallaTixOverride());
             return defaultServices;
         }

@@ -27,12 +27,12 @@ namespace GallaTix.Configuration
 
 			// Overrides from this index's configuration come first, so they win over defaults for
 			// the same service type during the merge.
-			var overridesFromConfig = MergeNonGlobalServices(defaultServices ,configuration.ServiceOverrides.ToList());
+			var mergedServices = MergeNonGlobalServices(defaultServices ,configuration.ServiceOverrides.ToList());
 
 			// Interceptors are registered without an explicit name; every other service is named
 			// after its implementation type, so several implementations of one service can
 			// coexist.
-			overridesFromConfig.ForEach(s =>
+			mergedServices.ForEach(s =>
 				subContainer.Register(typeof(IInterceptor).IsAssignableFrom(s.Service) ? s.ToWindsorComponent() : s.ToWindsorComponent().Named(s.Implementation.Name)));
 
 		}

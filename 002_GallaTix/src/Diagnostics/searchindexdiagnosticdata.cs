@@ -84,9 +84,7 @@ namespace GallaTix.Diagnostics
             // throws KeyNotFoundException.
             var searchIndex = SearchIndexFactory.GetSearchIndex(_properties["Name"]);
             var searchRequest = new SearchRequest();
-            var response =
-                searchIndex.Search("version", "gallatix:version", searchRequest);
-            return response;
+            return searchIndex.Search("version", "gallatix:version", searchRequest);
         }
 
         /// <summary>

@@ -46,10 +46,10 @@ namespace GallaTix.Domain
             var result = new List<string>();
             if(_popularQueries.ContainsKey(language))
             {
-                var q = _popularQueries[language].Queries;
+                var queries = _popularQueries[language].Queries;
                 // Never asks for more than is cached, so 10 wanted with 6 cached returns 6.
-                var numberToDisplay = numberOfQueries > q.Count ? q.Count : numberOfQueries;
-                result = q.GetRange(0, numberToDisplay);
+                var numberToDisplay = numberOfQueries > queries.Count ? queries.Count : numberOfQueries;
+                result = queries.GetRange(0, numberToDisplay);
             }
 
             return result;

@@ -89,9 +89,9 @@ namespace GallaTix.Domain
                 {
                     // Cloning keeps the context facet untouched; AddFacetValue then re-parents the
                     // value to the clone.
-                    var cFacet = CloneFacet(facetValue.Facet);
-                    result.Add(cFacet);
-                    cFacet.AddFacetValue(facetValue);
+                    var clonedFacet = CloneFacet(facetValue.Facet);
+                    result.Add(clonedFacet);
+                    clonedFacet.AddFacetValue(facetValue);
                     continue;
                 }
                 
@@ -268,14 +268,14 @@ namespace GallaTix.Domain
                     // Category ids unknown to the context are skipped, not errors.
                     if ((fv = overallFacet.Values.FirstOrDefault(f => f.InternalID == category.id)) != null)
                     {
-                        var fv2 = CloneFacetValue(fv);
+                        var clonedValue = CloneFacetValue(fv);
                         // Selection uses FacetValue equality, which compares Id only.
                         if (selectedFacets != null && selectedFacets.Count() > 0)
                         {
-                            fv2.Selected = selectedFacets.Contains(fv);
+                            clonedValue.Selected = selectedFacets.Contains(fv);
                         }
-                        fv2.NumberOfHits = category.nHits;
-                        newFacetValues.Add(fv2);
+                        clonedValue.NumberOfHits = category.nHits;
+                        newFacetValues.Add(clonedValue);
                     }
                 }
                 // The facet text comes from the service group name, not the context facet.
@@ -314,15 +314,15 @@ namespace GallaTix.Domain
             foreach(var item in items)
             {
                 // Unlike categories, an unknown partition id throws here.
-                var lf = facet.Values.First(fv => fv.InternalID == item.id);
-                var lf2 = CloneFacetValue(lf);
-                lf2.NumberOfHits = item.nHits;
+                var contextValue = facet.Values.First(fv => fv.InternalID == item.id);
+                var clonedValue = CloneFacetValue(contextValue);
+                clonedValue.NumberOfHits = item.nHits;
                 if (selectedFacets != null && selectedFacets.Count() > 0)
                 {
-                    lf2.Selected = selectedFacets.Contains(lf);
+                    clonedValue.Selected = selectedFacets.Contains(contextValue);
                 }
 
-                values.Add(lf2);
+                values.Add(clonedValue);
             }
 
             // A facet is added only when the service returned at least one partition.

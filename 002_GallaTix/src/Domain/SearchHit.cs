@@ -214,8 +214,7 @@ namespace GallaTix.Domain
             get
             {
                 // Strips every tag-like span such as highlighting markup; throws if Title is null.
-                var returnvar = Regex.Replace(Title, @"<[^>]*>", string.Empty);
-                return returnvar;
+                return Regex.Replace(Title, @"<[^>]*>", string.Empty);
             }
         }
 

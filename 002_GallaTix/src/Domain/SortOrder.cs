@@ -86,10 +86,10 @@ namespace GallaTix.Domain
         public static IEnumerable<SortOrder> ConvertStringToSelectedSortOrders(string s)
         {
             // Empty or null input yields an empty collection, not null.
-            var builtinsortings = new List<SortOrder>();
+            var sortOrders = new List<SortOrder>();
             if (string.IsNullOrEmpty(s))
             {
-                return builtinsortings;
+                return sortOrders;
             }
 
             var values = s.Split(',');
@@ -110,7 +110,7 @@ namespace GallaTix.Domain
                         SortDirection direction = EnumHelper.Parse<SortDirection>(pair[1].Trim());
                         // Parsed orders use the three-argument constructor, so they come out
                         // selected but not built in.
-                        builtinsortings.Add(new SortOrder(fieldname, direction, true));
+                        sortOrders.Add(new SortOrder(fieldname, direction, true));
                     }
                     catch (ArgumentException)
                     {
@@ -118,7 +118,7 @@ namespace GallaTix.Domain
                     }
                 }
             }
-            return builtinsortings;
+            return sortOrders;
         }
 
         /// <summary>
@@ -133,23 +133,23 @@ namespace GallaTix.Domain
         {
             var sortings = new List<SortOrder>();
             // Output keeps the order of sortOrders; null entries are dropped.
-            foreach (var sorting1 in  sortOrders)
+            foreach (var sortOrder in  sortOrders)
             {
-                if (sorting1 != null)
+                if (sortOrder != null)
                 {
                     SortOrder found = null;
                     if (selectedFields != null)
                     {
                         // Fields match case-insensitively; when a field is selected, the selected
                         // entry's direction replaces the original one.
-                        found = selectedFields.ToList<SortOrder>().FirstOrDefault(s => s.Field.Equals(sorting1.Field, StringComparison.InvariantCultureIgnoreCase));
+                        found = selectedFields.ToList<SortOrder>().FirstOrDefault(s => s.Field.Equals(sortOrder.Field, StringComparison.InvariantCultureIgnoreCase));
                     }
 
                     if (found == null)
                     {
                         // New instances are created, so the inputs are not modified; the new ones
                         // are not marked built in.
-                        sortings.Add(new SortOrder(sorting1.Field, sorting1.SortDirection, false));
+                        sortings.Add(new SortOrder(sortOrder.Field, sortOrder.SortDirection, false));
                     }
                     else
                     {
@@ -176,8 +176,7 @@ namespace GallaTix.Domain
             }
             // For a built-in descending field the string is "hidden:sort::field"; the Replace
             // collapses "::" to give "hidden:sort:field".
-            var metaOrder = string.Format("hidden:sort{0}{1}{2}", (direction == SortDirection.Ascending ? ":reverse:" : ":"), (BuiltIn ? "" : ":meta:"), Field).Replace("::", ":");
-            return metaOrder;
+            return string.Format("hidden:sort{0}{1}{2}", (direction == SortDirection.Ascending ? ":reverse:" : ":"), (BuiltIn ? "" : ":meta:"), Field).Replace("::", ":");
         }
 
         /// <summary>
@@ -215,13 +214,13 @@ namespace GallaTix.Domain
             {
                 return new SortOrder[] { };
             }
-            var owParts = sortOrders.Split('|');
-            foreach (var owPart in owParts)
+            var parts = sortOrders.Split('|');
+            foreach (var part in parts)
             {
-                var fieldname = owPart.Split(';')[0];
+                var fieldname = part.Split(';')[0];
                 // Each part must have the form "field;direction"; a part without ";" throws
                 // IndexOutOfRangeException.
-                var direction = EnumHelper.Parse<SortDirection>(owPart.Split(';')[1]);
+                var direction = EnumHelper.Parse<SortDirection>(part.Split(';')[1]);
                 // A "meta:" prefix marks a user-defined field; it is removed from the name and
                 // clears BuiltIn.
                 result.Add(new SortOrder(fieldname.Replace("meta:", ""), direction) { BuiltIn = !fieldname.Contains("meta:") });

@@ -75,14 +75,14 @@ namespace GallaTix.Domain
         private static SpellingSuggestion Create(WebService.Spell input, int weight)
         {
             // Trim throws if the service returns a null spell or htmlspell.
-            var x = new SpellingSuggestion()
+            var suggestion = new SpellingSuggestion()
             {
                 Text = input.spell.Trim(),
                 AutoCorrect = input.autoCorrect,
                 Html = input.htmlspell.Trim(),
             };
-            (x as IWeightable).Weight = weight;
-            return x;
+            (suggestion as IWeightable).Weight = weight;
+            return suggestion;
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using GallaTix.Domain;
 
 namespace GallaTix.Domain
 {
@@ -18,12 +17,12 @@ namespace GallaTix.Domain
          public static string ToCommaSeparatedList<T>(this IEnumerable<T> list, bool newLineFirst)
          {
              var sb = new StringBuilder();
-             var l = new List<T>(list ?? new List<T>());
+             var items = new List<T>(list ?? new List<T>());
              if (newLineFirst)
              {
                  sb.AppendLine();
              }
-             l.ForEach(x => sb.Append(string.Format("{0},", x)));
+             items.ForEach(x => sb.Append(string.Format("{0},", x)));
              // Only the last two characters are searched, so commas inside the final item can also
              // be removed.
              var start = Math.Max(0, sb.Length - 2);

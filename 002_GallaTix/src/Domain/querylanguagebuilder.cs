@@ -49,9 +49,7 @@ namespace GallaTix.Domain
         {
             if (query.Trim().Length == 0)
                 return string.Empty;
-            var result = query.Replace("  ", " ");
-
-            return result;
+            return query.Replace("  ", " ");
         }
     }
 }

@@ -19,6 +19,6 @@ namespace GallaTix.Extensions
         /// </summary>
         void Validate(string queryText, string uiLanguage);
 
-        void Validate(CachedPageRequest clickRegistrationRequest);
+        void Validate(CachedPageRequest cachedPageRequest);
     }
 }

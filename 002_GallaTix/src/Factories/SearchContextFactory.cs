@@ -27,13 +27,13 @@ namespace GallaTix.Factories
 		private static SearchContext Create(SearchContexts searchContexts, ISearchContextProvider searchContextProvider, GallaTixSearchIndexConfiguration configuration, string uiLanguage)
 		{
 			// Contexts are cached under "index-language", for example "main-sv".
-			var requestLanguage = string.Format("{0}-{1}", configuration.Name, uiLanguage);
+			var cacheKey = string.Format("{0}-{1}", configuration.Name, uiLanguage);
 			// An expired entry is refetched and replaces the cached one before it is returned.
-			if (searchContexts[requestLanguage].Expired)
+			if (searchContexts[cacheKey].Expired)
 			{
-				searchContexts.Add(requestLanguage, searchContextProvider.Fetch(uiLanguage));
+				searchContexts.Add(cacheKey, searchContextProvider.Fetch(uiLanguage));
 			}
-			return searchContexts[requestLanguage];
+			return searchContexts[cacheKey];
 		}
 
 		/// <summary>
@@ -41,8 +41,8 @@ namespace GallaTix.Factories
 		/// </summary>
 		internal static void InvalidateSearchContexts()
 		{
-			var containers = IoC.Container.Resolve<SearchContexts>();
-			containers.Expire();
+			var searchContexts = IoC.Container.Resolve<SearchContexts>();
+			searchContexts.Expire();
 		}
 	}
 }

@@ -79,14 +79,14 @@ namespace GallaTix.SearchIndexes
         {            
             // A static query with no user query, so the hits come from the query alone and the
             // page size caps the count.
-            var searchReques = new SearchRequest
+            var searchRequest = new SearchRequest
                                    {
                                        StaticQuery = query,
                                        UserQueryProvided = false,
                                        NumberOfHitsPerPage = numberOfHits };
             // Only the first merged result's hits are returned; with a single unnamed request that
             // is the only result.
-            return InternalSearch("popularHitsQuery", query, searchReques).Results[0].Hits;
+            return InternalSearch("popularHitsQuery", query, searchRequest).Results[0].Hits;
         }
 
         public IGallaTixLogger Logger { get; set; }

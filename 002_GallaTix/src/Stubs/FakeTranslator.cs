@@ -47,7 +47,7 @@ namespace GallaTix.Stubs
             return new SearchContext();
         }
 
-        public override Domain.WebService.doSearchRequest ToSearchRequest(string userQuery, SearchRequest searchReques, SearchContext searchContext,
+        public override Domain.WebService.doSearchRequest ToSearchRequest(string userQuery, SearchRequest searchRequest, SearchContext searchContext,
                                                                   System.Globalization.CultureInfo cultureInfo, IFacetConfiguration facetConfiguration)
         {
             return new Domain.WebService.doSearchRequest();

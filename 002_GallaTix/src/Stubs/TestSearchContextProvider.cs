@@ -79,10 +79,10 @@ namespace GallaTix.Stubs
             categoryFacet.Text = "Category";
             categoryFacet.Type = FacetTypes.Category;
             i = 0;
-            int l = 10;
+            int noOfCategoryValues = 10;
             var categoryFacetValues = new List<FacetValue>();
             // Ten values with ids, keys and hit counts 0 to 9, e.g. "category3" has 3 hits.
-            while (i < l)
+            while (i < noOfCategoryValues)
             {
                 var categoryFacetValue = new FacetValue();
                 categoryFacetValue.Facet = categoryFacet;

@@ -73,8 +73,7 @@ namespace GallaTix.Stubs
         {
             // Rounds up, so 17 hits at 10 per page gives 2 pages, and 17 at 17 per page gives 1.
             // A null NumberOfHitsPerPage gives 1; zero throws DivideByZeroException.
-            var noOfHits = ((17 + request.NumberOfHitsPerPage - 1) / request.NumberOfHitsPerPage).GetValueOrDefault(1);
-            return noOfHits; 
+            return ((17 + request.NumberOfHitsPerPage - 1) / request.NumberOfHitsPerPage).GetValueOrDefault(1);
         }
 
         /// <summary>
@@ -270,13 +269,13 @@ namespace GallaTix.Stubs
 
         private string GenerateDolorIpsumHitDescription(int i, SearchRequest request, string userQuery)
         {
-            const string r = "Lorem ipsum dolor sit amet, consectetur adipiscing elit. Praesent ornare eros eget mauris tristique et iaculis libero aliquet. Sed laoreet vehicula ipsum, quis hendrerit mauris lacinia et. Proin vulputate, felis quis sagittis fermentum, augue mi bibendum ante, vitae pellentesque magna tellus vel sapien. Etiam nec eros id erat lobortis placerat. Suspendisse potenti. Morbi ligula purus, suscipit vel lobortis in, facilisis ut mi. Aliquam velit neque, pulvinar eget varius eu, pharetra eget turpis. Cras consequat volutpat sem ut congue. Pellentesque sodales consectetur lectus, sed tristique elit fringilla in. Aenean id nulla dolor, congue imperdiet mauris. Suspendisse venenatis, dui sit amet pellentesque facilisis, enim arcu rutrum sem, quis consequat est leo vel risus. Nulla semper dui non libero fringilla vel imperdiet nisl vulputate. Ut sodales nulla sit amet odio feugiat tincidunt. Nullam a justo a enim pretium euismod. Cras id quam eu tortor sagittis gravida vel a arcu. In nunc sem, mollis id interdum ut, commodo id quam. Nulla et tempus sem.";
+            const string loremIpsum = "Lorem ipsum dolor sit amet, consectetur adipiscing elit. Praesent ornare eros eget mauris tristique et iaculis libero aliquet. Sed laoreet vehicula ipsum, quis hendrerit mauris lacinia et. Proin vulputate, felis quis sagittis fermentum, augue mi bibendum ante, vitae pellentesque magna tellus vel sapien. Etiam nec eros id erat lobortis placerat. Suspendisse potenti. Morbi ligula purus, suscipit vel lobortis in, facilisis ut mi. Aliquam velit neque, pulvinar eget varius eu, pharetra eget turpis. Cras consequat volutpat sem ut congue. Pellentesque sodales consectetur lectus, sed tristique elit fringilla in. Aenean id nulla dolor, congue imperdiet mauris. Suspendisse venenatis, dui sit amet pellentesque facilisis, enim arcu rutrum sem, quis consequat est leo vel risus. Nulla semper dui non libero fringilla vel imperdiet nisl vulputate. Ut sodales nulla sit amet odio feugiat tincidunt. Nullam a justo a enim pretium euismod. Cras id quam eu tortor sagittis gravida vel a arcu. In nunc sem, mollis id interdum ut, commodo id quam. Nulla et tempus sem.";
             const int NumberOfWords = 50;
             // Each hit starts 7 words further into the text and takes 50 words, wrapping around at
             // the end of the text.
             var start = i * 7;
             var splitOnSpace = new[] { ' ' };
-            var words = r.Split(splitOnSpace);
+            var words = loremIpsum.Split(splitOnSpace);
             var noOfWords = words.Count();
             // Picks which of the 50 words is replaced by the highlighted query. For hit 1, start 7
             // gives 7 * 17 % 50 = 19, the 20th word.
@@ -316,7 +315,7 @@ namespace GallaTix.Stubs
             var wordEndsOn = ' ';
             var words = description.Split(new[] { wordEndsOn });
             var retVal = string.Empty;
-            for (int tmp = 5 + (i % 3), j = 0; j < tmp; j++)
+            for (int noOfTitleWords = 5 + (i % 3), j = 0; j < noOfTitleWords; j++)
             {
                 retVal += words[j] + " ";
             }

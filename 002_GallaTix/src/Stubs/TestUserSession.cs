@@ -18,7 +18,7 @@ namespace GallaTix.Stubs
         /// </summary>
         private static Dictionary<string, string> session = new Dictionary<string, string>();
         private readonly ILoggedInUser _loggedInUser;
-        private string l = "sv";
+        private string _uiLanguage = "sv";
         /// <summary>
         /// A fixed session id so tests can check URLs and click registrations against a known
         /// value.
@@ -97,12 +97,12 @@ namespace GallaTix.Stubs
         {
             get
             {
-                return this.l;
+                return this._uiLanguage;
             }
 
             set
             {
-                this.l = value;
+                this._uiLanguage = value;
             }
         }
 

@@ -47,15 +47,15 @@ namespace GallaTix.UI
 
             // Copies the keys into an array so the first one can be taken by position; which index
             // counts as first follows the key order of SubContainers.
-            var subContainers = new string[Common.IoC.SubContainers.Keys.Count];
-            Common.IoC.SubContainers.Keys.CopyTo(subContainers, 0);
-            commandData.SearchIndexName = subContainers[0];
-            return Common.IoC.SubContainers[subContainers[0]];
+            var subContainerNames = new string[Common.IoC.SubContainers.Keys.Count];
+            Common.IoC.SubContainers.Keys.CopyTo(subContainerNames, 0);
+            commandData.SearchIndexName = subContainerNames[0];
+            return Common.IoC.SubContainers[subContainerNames[0]];
         }
 
-        internal void ProcessRequest(HttpContextWrapper contextWrapper, HttpHandlerCommandFactory cmd, CommandData commandData)
+        internal void ProcessRequest(HttpContextWrapper contextWrapper, HttpHandlerCommandFactory commandFactory, CommandData commandData)
         {
-            cmd.Execute(contextWrapper, commandData);
+            commandFactory.Execute(contextWrapper, commandData);
         }
 
         public bool IsReusable

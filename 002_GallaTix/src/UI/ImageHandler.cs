@@ -18,13 +18,13 @@ namespace GallaTix.UI
             HttpRequestBase request = WebUtility.Context.Request;
             string query = request["query"];
             string searchIndex = request["sn"];
-            string hu = request["hu"];
+            string hitUrl = request["hu"];
             // A missing or malformed ohn becomes 0, whereas a malformed rid throws.
-            int ohn = ParameterConv.GetInt(request["ohn"]);
-            var rid = Convert.ToInt32(request["rid"]);
+            int ordinalHitNumber = ParameterConv.GetInt(request["ohn"]);
+            var responseId = Convert.ToInt32(request["rid"]);
             SearchIndex searchIndexObj = IoC.SearchIndexContainer(searchIndex).Resolve<SearchIndex>();
             string resultPageName = IoC.SearchIndexContainer(searchIndex).Resolve<GallaTixSearchIndexConfiguration>().SearchPageName;
-            CachedPage cachedPage = searchIndexObj.GetCachedPage(hu, ohn, query, rid, resultPageName);
+            CachedPage cachedPage = searchIndexObj.GetCachedPage(hitUrl, ordinalHitNumber, query, responseId, resultPageName);
             
             var thumbnail = cachedPage.Thumbnail;
             // When there is no thumbnail, nothing is written and the response is empty.

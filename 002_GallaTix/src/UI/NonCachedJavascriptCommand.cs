@@ -13,7 +13,7 @@ namespace GallaTix.UI
             var renderedJs = string.Empty;
             // SearchLanguage must be a valid culture name; if it is null or unknown, CultureInfo
             // throws.
-            var sh = HtmlHelperFactory.Get<XHtmlHelpers>(commandData.SearchIndexName, new CultureInfo(commandData.SearchLanguage)) as XHtmlHelpers;
+            var htmlHelper = HtmlHelperFactory.Get<XHtmlHelpers>(commandData.SearchIndexName, new CultureInfo(commandData.SearchLanguage)) as XHtmlHelpers;
             switch (commandData.NonCachedJsMethodName)
             {
                 case ("gallatix"):
@@ -21,15 +21,15 @@ namespace GallaTix.UI
                     // default script is rendered.
                     if (string.IsNullOrEmpty(commandData.SearchBoxSelector) || string.IsNullOrEmpty(commandData.SearchButtonSelector))
                     {
-                        renderedJs = sh.RenderJS(commandData.SearchIndexName);
+                        renderedJs = htmlHelper.RenderJS(commandData.SearchIndexName);
                     }
                     else
                     {
-                        renderedJs = sh.RenderJS(commandData.SearchIndexName, commandData.SearchBoxSelector, commandData.SearchButtonSelector);
+                        renderedJs = htmlHelper.RenderJS(commandData.SearchIndexName, commandData.SearchBoxSelector, commandData.SearchButtonSelector);
                     }
                     break;
                 case ("sessionid"):
-                    renderedJs = sh.RenderUpdateSessionIdJS();
+                    renderedJs = htmlHelper.RenderUpdateSessionIdJS();
                     break;
             }
 

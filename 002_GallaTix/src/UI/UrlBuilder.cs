@@ -157,11 +157,11 @@ namespace GallaTix.UI
             // NameValueCollection joins repeated values with commas; the split skips a value
             // already present, so "a,b" plus "b" stays "a,b". A value that itself contains a comma
             // is not matched this way.
-            string existingName = parameters[name];
-            if (existingName != null)
+            string existingValue = parameters[name];
+            if (existingValue != null)
             {
-                var s = existingName.Split(',');
-                if (s.Any(x => x == value))
+                var existingValues = existingValue.Split(',');
+                if (existingValues.Any(x => x == value))
                     return;
             }
             parameters.Add(name, value);
@@ -267,7 +267,7 @@ namespace GallaTix.UI
         {
             // Collects the ids of every value of the facet so all of them can be dropped from the
             // prefixed "fv" list at once.
-            var facetValues = facet.Values.ToList().ConvertAll(fv => fv.Id).ToList();
+            var facetValueIds = facet.Values.ToList().ConvertAll(fv => fv.Id).ToList();
             string paramName = prefix + "fv";
             string s = parameters[paramName];
             if (s == null)
@@ -277,12 +277,12 @@ namespace GallaTix.UI
             var values = s.Split(',').ToList();
             // Each stored entry must parse as an int; a non-numeric "fv" entry makes int.Parse
             // throw.
-            var result = values.FindAll(x => facetValues.Contains(int.Parse(x)));
+            var result = values.FindAll(x => facetValueIds.Contains(int.Parse(x)));
             RemoveParam(paramName);
-            var tRes = values.Except(result);
+            var remainingValues = values.Except(result);
             // The remaining ids are re-added one by one, which keeps their order and drops
             // duplicates.
-            tRes.ToList().ForEach(v => AddParam(paramName, v));
+            remainingValues.ToList().ForEach(v => AddParam(paramName, v));
         }
 
         public void RemoveFacetsFromUrl()
@@ -367,12 +367,12 @@ namespace GallaTix.UI
             var cleanedUrl = urlBuilder.ToString();
             urlBuilder = new UrlBuilder(cleanedUrl);
 
-            var usess = Common.IoC.SearchIndexContainer(searchIndexName).Resolve<IUserSession>();
-            if (usess.ShowSessionIdInUrl)
+            var userSession = Common.IoC.SearchIndexContainer(searchIndexName).Resolve<IUserSession>();
+            if (userSession.ShowSessionIdInUrl)
             {
                 // The session id goes into the URL only when the user session for this index asks
                 // for it.
-                urlBuilder.AddParam("si", usess.SessionId);
+                urlBuilder.AddParam("si", userSession.SessionId);
             }
 
             urlBuilder.AddParam("query", query);

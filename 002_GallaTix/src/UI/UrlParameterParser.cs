@@ -209,10 +209,10 @@ namespace GallaTix.UI
                         // Ids that are not valid integers are skipped silently, as are ids the
                         // context does not know.
                         var id = int.Parse(fv);
-                        var value2 = this.searchContext.GetFacetValueById(id);
-                        if (value2 != null)
+                        var facetValue = this.searchContext.GetFacetValueById(id);
+                        if (facetValue != null)
                         {
-                            newFacetValues.Add(value2);
+                            newFacetValues.Add(facetValue);
                         }
                     }
                     catch (ArgumentNullException)

@@ -29,11 +29,11 @@ namespace GallaTix.UnitTests
         /// </summary>
         public virtual string GetSearchIndexName()
         {
-            var obj = _cache.Get(_userSession.SessionId);
-            if(obj==null)
+            var searchIndexName = _cache.Get(_userSession.SessionId);
+            if(searchIndexName==null)
                 return string.Empty;
 
-            return obj.ToString();
+            return searchIndexName.ToString();
         }
 
         public virtual string GetSessionId()
@@ -65,9 +65,9 @@ namespace GallaTix.UnitTests
                        CacheItemPriority.Normal, null);           
         }
 
-        internal bool Contains(string sessiondid)
+        internal bool Contains(string sessionId)
         {
-            return _cache.Get(sessiondid) != null;
+            return _cache.Get(sessionId) != null;
         }
 
         internal void ClearCache()

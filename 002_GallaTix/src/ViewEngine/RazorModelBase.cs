@@ -32,8 +32,8 @@ namespace GallaTix.ViewEngine
         {
             // The search index is looked up by name with the translator's culture, so translator
             // must not be null.
-            var s = SearchIndexFactory.GetSearchIndex(searchIndexName, translator.CultureInfo);
-            var queries = s.GetPopularQueries(language, numberOfQueries);
+            var searchIndex = SearchIndexFactory.GetSearchIndex(searchIndexName, translator.CultureInfo);
+            var queries = searchIndex.GetPopularQueries(language, numberOfQueries);
             return queries;
         }
     }

@@ -28,7 +28,7 @@ namespace GallaTix.Extensions.Default
         {
         }
 
-        public void Validate(CachedPageRequest clickRegistrationRequest)
+        public void Validate(CachedPageRequest cachedPageRequest)
         {
         }
 

@@ -21,16 +21,16 @@ namespace GallaTix.Extensions.Default
         private readonly SearchContextConfiguration _searchContextConfiguration;
         private readonly IGallaTixTranslator _translator;
         private readonly IGallaTixWebService _webService;
-        private readonly IGallaTixWebService _webService1;
+        private readonly IGallaTixWebService _keyWebService;
         private ParamResponse _response;
         private ParamResponse _keyResponse;
 
-        public DefaultSearchContextProvider(IGallaTixTranslator translator, IGallaTixWebService webService, IGallaTixWebService webService1,
+        public DefaultSearchContextProvider(IGallaTixTranslator translator, IGallaTixWebService webService, IGallaTixWebService keyWebService,
                                             SearchContextConfiguration searchContextConfiguration)
         {
             _translator = translator;
             _webService = webService;
-            _webService1 = webService1;
+            _keyWebService = keyWebService;
             _searchContextConfiguration = searchContextConfiguration;
         }
 
@@ -84,19 +84,19 @@ namespace GallaTix.Extensions.Default
         /// </summary>
         private void QueueThreads(getParamRequest searchContextRequestKey, getParamRequest searchContextRequest)
         {
-            List<ManualResetEvent> list = new List<ManualResetEvent>();
+            List<ManualResetEvent> resetEvents = new List<ManualResetEvent>();
 
-            var t3_ResetEvent = new ManualResetEvent(false);
-            list.Add(t3_ResetEvent);
+            var fetchDone = new ManualResetEvent(false);
+            resetEvents.Add(fetchDone);
 
-            var t4_ResetEvent = new ManualResetEvent(false);
-            list.Add(t4_ResetEvent);
+            var keyFetchDone = new ManualResetEvent(false);
+            resetEvents.Add(keyFetchDone);
 
             ThreadPool.QueueUserWorkItem(
                 args =>
                     {
-                        t4_DoWork(args);
-                        t4_ResetEvent.Set();
+                        FetchKeyResponse(args);
+                        keyFetchDone.Set();
                     },
                 searchContextRequestKey);
 
@@ -104,26 +104,26 @@ namespace GallaTix.Extensions.Default
             ThreadPool.QueueUserWorkItem(
                 args =>
                     {
-                        t3_DoWork(args);
-                        t3_ResetEvent.Set();
+                        FetchResponse(args);
+                        fetchDone.Set();
                     },
                 searchContextRequest);
 
-            list.ToList().ForEach(x => x.WaitOne());
-            list.ForEach(x => x.Dispose());
+            resetEvents.ToList().ForEach(x => x.WaitOne());
+            resetEvents.ForEach(x => x.Dispose());
         }
 
-        private bool IsCompleted_t4 = false;
+        private bool _keyFetchCompleted = false;
         /// <summary>
         /// Fetches the English key context into _keyResponse.
         /// </summary>
-        private void t4_DoWork(object arg)
+        private void FetchKeyResponse(object arg)
         {
             try
             {
                 try
                 {
-                    _keyResponse = _webService1.GetSearchContext(arg as getParamRequest);
+                    _keyResponse = _keyWebService.GetSearchContext(arg as getParamRequest);
                 }
                 catch (Exception e)
                 {
@@ -132,16 +132,16 @@ namespace GallaTix.Extensions.Default
             }
             finally
             {
-                IsCompleted_t4 = true;
+                _keyFetchCompleted = true;
             }
         }
 
-        private bool IsCompleted_t3 = false;
+        private bool _fetchCompleted = false;
         private Exception _exception;
         /// <summary>
         /// Fetches the requested-language context into _response.
         /// </summary>
-        private void t3_DoWork(object arg)
+        private void FetchResponse(object arg)
         {
             try
             {
@@ -156,7 +156,7 @@ namespace GallaTix.Extensions.Default
             }
             finally
             {
-                IsCompleted_t3 = true;
+                _fetchCompleted = true;
             }
         }
     }

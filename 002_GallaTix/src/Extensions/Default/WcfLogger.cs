@@ -34,7 +34,7 @@ namespace GallaTix.Extensions.Default
         {
             string requestText = request.ToString();
             AddAuthorizationHeader(request);
-            var threadStart = new ParameterizedThreadStart(SS);
+            var threadStart = new ParameterizedThreadStart(LogMessage);
             var thread = new Thread(threadStart);
             thread.Start(requestText);
             return null;
@@ -50,10 +50,10 @@ namespace GallaTix.Extensions.Default
             request.Headers.Add(authHeader);
         }
 
-        private void SS(object o)
+        private void LogMessage(object message)
         {
             var logger = IoC.Container.Resolve<IGallaTixLogger>();
-            logger.Debug(o.ToString());
+            logger.Debug(message.ToString());
         }
 
         /// <summary>
@@ -65,7 +65,7 @@ namespace GallaTix.Extensions.Default
             _reply = reply;
             if (SoapMessageTypeExists(reply.ToString(), "getParamResponse"))
             {
-                var threadStart = new ParameterizedThreadStart(SS);
+                var threadStart = new ParameterizedThreadStart(LogMessage);
                 var thread = new Thread(threadStart);
                 thread.Start(reply.ToString());
             }

@@ -49,10 +49,9 @@ namespace GallaTix.Extensions.Default.Internal
             foreach (var fileName in files)
             {
                 var twoLetterLanguageCode = ExtractTwoLetterLanguageCode(fileName);
-                var key = twoLetterLanguageCode;
                 // Two files declaring the same language overwrite each other; the last one
                 // returned by GetFiles wins.
-                language2Xml[key] = fileName;
+                language2Xml[twoLetterLanguageCode] = fileName;
             }
             return language2Xml;
         }
